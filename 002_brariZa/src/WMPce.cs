@@ -18,6 +18,7 @@ namespace brariZa
 
             public WMPce()
             {
+                player.PlayStateChange += new PlayStateChangeEventHandler(WMPce_PlayStateChange);
             }
 
             /// <summary>

@@ -71,6 +71,14 @@ namespace brariZa
 			get { return m_breakOnImages; }
 			set { m_breakOnImages = value; }
 		}
+		private Color m_linkColor = Color.Blue;
+		/// <summary>The colour of links and their underline
+		/// </summary>
+		public Color LinkColor
+		{
+			get { return m_linkColor; }
+			set { m_linkColor = value; }
+		}
 		public bool OpenLinkInBrowser
 		{
 			get { return m_openLinkInBrowser; }
@@ -377,7 +385,7 @@ namespace brariZa
 							f = new Font(f.Name, f.Size, f.Style ^ FontStyle.Strikeout);
 						if (m_tokens[i].Tag.StartsWith("<a href="))
 						{
-							b = Brushes.Blue;
+							b = new SolidBrush(m_linkColor);
 							m_tokens[i].IsInLink = true;
 							link = true;
 						}
@@ -397,7 +405,7 @@ namespace brariZa
 						// These tags start a new line and drop any list or image indent; "<li"
 						// breaks only when the current line already holds text, so the first
 						// bullet stays on its own line.
-						if (m_tokens[i].Tag.StartsWith("<p") || m_tokens[i].Tag.StartsWith("<h1") || m_tokens[i].Tag == "<div" || m_tokens[i].Tag == "<br" || ((m_tokens[i].Tag.StartsWith("<li") && left > 0) || m_tokens[i].Tag.StartsWith("<img")))
+						if (m_tokens[i].Tag.StartsWith("<p") || m_tokens[i].Tag.StartsWith("<h1") || m_tokens[i].Tag.StartsWith("<div") || m_tokens[i].Tag.StartsWith("<br") || ((m_tokens[i].Tag.StartsWith("<li") && left > 0) || m_tokens[i].Tag.StartsWith("<img")))
 						{
 							nextLeft = 0;
 							left = nextLeft;
@@ -505,7 +513,7 @@ namespace brariZa
 						if (item.IsInLink)
 						{
 
-							gfxScrap.DrawLine(Pens.Blue, item.ClientRectangle.Left, item.ClientRectangle.Bottom, item.ClientRectangle.Right, item.ClientRectangle.Bottom);
+							gfxScrap.DrawLine(new Pen(m_linkColor), item.ClientRectangle.Left, item.ClientRectangle.Bottom, item.ClientRectangle.Right, item.ClientRectangle.Bottom);
 						}
 						if (item.Underlined)
 						{
@@ -679,7 +687,7 @@ namespace brariZa
 			{
 				Token o = new Token();
 				// Outside a tag, a space ends a word; '<' ends the current word and starts a tag,
-				// '>' closes the tag. Tag text in sb2 keeps the leading '<' but not the '>'.
+				// '>' closes the tag. Tag text in sb2 keeps both the '<' and the '>'.
 				if ((m_text[i] == ' ' && tag == false) || (m_text[i] == '<') || (m_text[i] == '>'))
 				{
 					if (m_text[i] == ' ' || m_text[i] == '<')
@@ -697,10 +705,11 @@ namespace brariZa
 						m_tokens.Add(o);
 						sb = new StringBuilder(4096);
 					}
-					if (m_text[i] == '<') tag = true;
+					if (m_text[i] == '<') { tag = true; sb2.Append('<'); }
 					if (m_text[i] == '>')
 					{
 						tag = false;
+						sb2.Append('>');
 						o.Text = string.Empty;
 						o.Tag = sb2.ToString();
 						// Tags are lowercased for matching; the attribute values below are read

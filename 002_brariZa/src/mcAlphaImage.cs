@@ -319,7 +319,7 @@ namespace brariZa
                                 // Copies the screen pixels under the destination into the overlay
                                 // first, so the image is drawn over the real background and the
                                 // blend then mixes with what was already there.
-                                DrawingAPI.BitBlt(dcOffscren, 0, 0, width, height, dcScreen, destination.X, destination.Y, SRCCOPY);
+                                GDIWrapper.BitBlt(dcOffscren, 0, 0, width, height, dcScreen, destination.X, destination.Y, (GDIWrapper.TernaryRasterOperations)SRCCOPY);
                                 Rectangle dest = new Rectangle(0, 0, width, height);
 
                                 this.image.Draw(dcOffscren, ref dest, IntPtr.Zero);
@@ -333,7 +333,7 @@ namespace brariZa
 
                                 // The overlay is stretched from the image size to the destination
                                 // size while blending.
-                                DrawingAPI.AlphaBlend(dcScreen, destination.X, destination.Y, destination.Width, destination.Height, dcOffscren, 0, 0, width, height, blendFunc);
+                                GDIWrapper.AlphaBlend(dcScreen, destination.X, destination.Y, destination.Width, destination.Height, dcOffscren, 0, 0, width, height, blendFunc);
                             }
                             finally
                             {

@@ -3,8 +3,16 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using brariZa.Network;
+using brariZa.SmoothListBox;
 
 namespace brariZa {
+	/// <summary>
+	/// Where mcListPanel.Flip moves the list: Up shows its first item.
+	/// </summary>
+	public enum Direction {
+		Up
+	}
+
 	/// <summary>
 	/// Touch list that scrolls an inner container. itemPosition.Y is how far the content is
 	/// scrolled down, and the container's Top is always its negation.
@@ -125,6 +133,74 @@ namespace brariZa {
 		/// </summary>
 		public bool IsSliding {
 			get { return motionTimer.Enabled; }
+		}
+
+		/// <summary>
+		/// True while the user drags the list with the finger
+		/// </summary>
+		public bool UserIsSliding {
+			get { return isDragging; }
+		}
+
+		private bool selectEnabled = true;
+		/// <summary>
+		/// Whether a tap selects an item (IExtendedListItem)
+		/// </summary>
+		public bool SelectEnabled {
+			get { return selectEnabled; }
+			set { selectEnabled = value; }
+		}
+
+		private bool unselectEnabled = false;
+		/// <summary>
+		/// Whether a tap on the selected item unselects it
+		/// </summary>
+		public bool UnselectEnabled {
+			get { return unselectEnabled; }
+			set { unselectEnabled = value; }
+		}
+
+		/// <summary>
+		/// Height of all items as laid out
+		/// </summary>
+		public int ItemsHeight {
+			get { return container.Height; }
+		}
+
+		/// <summary>
+		/// Adds an item and lays it out with the others
+		/// </summary>
+		public void AddItem(Control control) {
+			Controls.Add(control);
+			ControlAdded(control);
+		}
+
+		/// <summary>
+		/// Lays the items out at once and shows the first one, at once or by scrolling there
+		/// </summary>
+		public void Flip(Direction direction, bool animate) {
+			LayoutItems();
+			if (animate) {
+				dragSpeed = itemPosition.Y / 4;
+				motionTimer.Enabled = true;
+			}
+			else {
+				itemPosition.Y = 0;
+				UpdatePosition();
+			}
+		}
+
+		private Control selectedItem;
+		/// <summary>
+		/// Tells every IExtendedListItem whether it is the tapped one
+		/// </summary>
+		private void SelectItem(Control tapped) {
+			selectedItem = (unselectEnabled && selectedItem == tapped) ? null : tapped;
+			foreach (Control control in Controls) {
+				if (control is IExtendedListItem) {
+					((IExtendedListItem)control).SelectedChanged(control == selectedItem);
+				}
+			}
 		}
 		
 		private Control container = new Control();
@@ -359,6 +435,13 @@ namespace brariZa {
 				#endregion
 			}
 			
+			// Items that want to know their place are told it
+			for (int i=0; i<Controls.Count; i++) {
+				if (Controls[i] is IExtendedListItem) {
+					((IExtendedListItem)Controls[i]).PositionChanged(i);
+				}
+			}
+
 			UpdateScrollIndicator();
 			
 			scrollMotionTimer.Enabled = true;
@@ -375,6 +458,9 @@ namespace brariZa {
 		}
 		
 		void panel_MouseUp(object sender, MouseEventArgs e) {
+			if (!isDragging && selectEnabled && sender is IExtendedListItem) {
+				SelectItem((Control)sender);
+			}
 			Point pnt = this.PointToClient(container.PointToScreen(new Point(e.X,e.Y)));
 			OnMouseUp(new MouseEventArgs(e.Button, 0, pnt.X, pnt.Y, 0));
 		}

@@ -31,7 +31,7 @@ namespace brariZa {
 		private brariZa.BaseConntrols.mcToolbar toolbar;
 		private mcButton closeButton;
 		private mcButton backButton;
-		private SmoothListView menuList;
+		private mcListPanel menuList;
 		private mcMenuItem prevItem = null;
 		private bool alreadyOpened;
 
@@ -61,7 +61,7 @@ namespace brariZa {
 
 		#region Windows Form Designer generated code
 		private void InitializeComponent() {
-			this.menuList = new brariZa.SmoothListView();
+			this.menuList = new brariZa.mcListPanel();
 			this.toolbar = new brariZa.BaseConntrols.mcToolbar();
 			this.closeButton = new brariZa.mcButton();
 			this.backButton = new brariZa.mcButton();
@@ -239,7 +239,7 @@ namespace brariZa {
 
 				this.DialogResult = DialogResult.OK;
 				// A non-selectable item waits half a second before the form closes.
-				if (((brariZa.SmoothListBox.mcMenuItemControl)sender).Item.MenuItemType != MenuItemType.Selectable) { System.Threading.Thread.Sleep(500); }
+				if (((brariZa.SmoothListBox.mcMenuItemControl)sender).Item.MenuItemType != mcMenuItemType.None) { System.Threading.Thread.Sleep(500); }
 				
 			}
 			Close();

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using GoogleReader.NET;
 using brariZa;
-using brariZa.Data;
 using brariZa.Misc;
 
 
@@ -35,7 +34,7 @@ namespace GReader
 		Color        _foreColor     = Color.Black;
 		Brush        _foreBrush     = new SolidBrush(Color.Black);		
 		Color        _infoColor     = Color.Black;
-		Brush        _infoBrush     = Brushes.HTCGreen;
+		Brush        _infoBrush     = new SolidBrush(Color.Black);
 		Color        _separatorColor= Color.LightGray;
 		Pen          _separatorPen  = Pens.LightGray;
 		Color        _backColorPushed=Color.LightGray;
@@ -501,7 +500,7 @@ namespace GReader
 							osbmpg.DrawLine(_separatorPen, 0, ClientRectangle.Height-1, 
 								ClientRectangle.Width, ClientRectangle.Height-1);
 						}
-						else if (this.ViewingType==mcListPanel.ViewType.Tile)
+						else if (this.ViewingType==mcListPanel.ViewType.Grid)
 						{
 							// draw teaser image
 							

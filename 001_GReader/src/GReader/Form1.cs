@@ -453,7 +453,7 @@ namespace GReader
             smoothListView1.Clear(GetSlideDirection());
             if (_settings.ViewType == "Tiles")
             {
-                smoothListView1.ViewingType = mcListPanel.ViewType.Tiles;
+                smoothListView1.ViewingType = mcListPanel.ViewType.Grid;
             }
             else
             {
@@ -502,7 +502,7 @@ namespace GReader
 
             if (_settings.ViewType == "Tiles")
             {
-                smoothListView1.ViewingType = mcListPanel.ViewType.Tiles;
+                smoothListView1.ViewingType = mcListPanel.ViewType.Grid;
             }
             else
             {
@@ -935,14 +935,14 @@ namespace GReader
             // earlier one, and uncovers in place when the index is unchanged.
             if (mcPanel1.LastControlIndex < mcPanel1.CurrentControlIndex)
             {
-                return mcListPanel.SlideEffect.PushNegative;
+                return mcListPanel.SlideEffect.SlideOutLeft;
             }
             else if (mcPanel1.LastControlIndex > mcPanel1.CurrentControlIndex)
             {
-                return mcListPanel.SlideEffect.PushPositive;
+                return mcListPanel.SlideEffect.SlideOutRight;
             }
 
-            return mcListPanel.SlideEffect.Uncover;
+            return mcListPanel.SlideEffect.SlideOutBlind;
         }
 
         private void ActionAbout(object sender, EventArgs e)
@@ -1049,7 +1049,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             brariZa.Misc.mcMenuItem item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_username");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.Edit;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.Text;
             item.Name = "username";
             item.Value = _settings.Username;
             ctrl.Item = item;
@@ -1062,7 +1062,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_password");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.EditPassword;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.Password;
             item.Name = "password";
             item.Value = _settings.Password;
             ctrl.Item = item;
@@ -1075,7 +1075,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_loginonstartup");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.Check;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.CheckedUnchecked;
             item.Name = "loginOnStartup";
             item.Checked = _settings.LoginOnStartup;            
             ctrl.Item = item;
@@ -1088,7 +1088,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_initialview");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.PopUpMenu;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.TextList;
             item.Name = "initialView";
             // InitialView indexes views directly and must be in 0 to 4.
             item.Value = views[_settings.InitialView];
@@ -1103,7 +1103,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_theme");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.PopUpMenu;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.TextList;
             item.Name = "theme";
             item.Value = _settings.Theme;
             item.StringList.AddRange(Theme.GetThemes());
@@ -1117,7 +1117,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_feedcount");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.PopUpMenu;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.TextList;
             item.Name = "feedcount";
             // The value is shown as text; a count not in the list below still shows as the current
             // value.
@@ -1136,7 +1136,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_hidereditems");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.Check;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.CheckedUnchecked;
             item.Name = "hideReadItems";
             item.Checked = _settings.ShowReadItems;
             ctrl.Item = item;
@@ -1149,7 +1149,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_view");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.PopUpMenu;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.TextList;
             item.Name = "view";
             item.Value = _settings.ViewType;
             item.StringList.AddRange(new string[] { "List", "Tiles" });
@@ -1163,7 +1163,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_tileimages");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.Check;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.CheckedUnchecked;
             item.Name = "tileImages";
             item.Checked = _settings.LoadTileImages;
             ctrl.Item = item;
@@ -1176,7 +1176,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_locale");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.PopUpMenu;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.TextList;
             item.Name = "locale";
             item.Value = _settings.Locale;
             // GetLocales also refreshes _locales, so a locale file added while running can be
@@ -1192,7 +1192,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_internalbrowser");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.Check;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.CheckedUnchecked;
             item.Name = "internalBrowser";
             item.Checked = _settings.InternalBrowser;
             ctrl.Item = item;
@@ -1205,7 +1205,7 @@ During the term of this Agreement, the VENDOR is under no obligation to provide 
             ctrl.BackColor = _theme.properties.GetColor("backgroundColor");
             item = new brariZa.Misc.mcMenuItem();
             item.Text = _locale.GetValue("settings_save");
-            item.MenuItemType = brariZa.Misc.mcMenuItemType.Normal;
+            item.MenuItemType = brariZa.Misc.mcMenuItemType.None;
             item.Name = "save";
             ctrl.Item = item;
             ctrl.Click += new EventHandler(SaveSettings);

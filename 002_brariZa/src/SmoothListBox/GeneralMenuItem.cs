@@ -268,12 +268,12 @@ namespace brariZa.SmoothListBox
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            // A release selects the item only when the grandparent is a SmoothListView that allows
+            // A release selects the item only when the grandparent is an mcListPanel that allows
             // selection, the user is not sliding, and the parent panel has not moved since
             // OnMouseDown. A tap that turned into a scroll therefore never selects. The else below
             // pairs with the inner UnselectEnabled check: without unselect, a tap always selects.
-            if (this.Parent.Parent is SmoothListView && (this.Parent.Parent as SmoothListView).SelectEnabled && !(this.Parent.Parent as SmoothListView).UserIsSliding && this.Parent.Location == parentLocation)
-                if ((this.Parent.Parent as SmoothListView).UnselectEnabled)
+            if (this.Parent.Parent is mcListPanel && (this.Parent.Parent as mcListPanel).SelectEnabled && !(this.Parent.Parent as mcListPanel).UserIsSliding && this.Parent.Location == parentLocation)
+                if ((this.Parent.Parent as mcListPanel).UnselectEnabled)
                     OnSelectionChanged(this.pushed == true ? false : true);
                 else
                     OnSelectionChanged(true);
@@ -315,7 +315,7 @@ namespace brariZa.SmoothListBox
         /// </summary>
         public void SelectedChanged(bool isSelected)
         {
-            if (isSelected != this.pushed && !(this.Parent.Parent as SmoothListView).UserIsSliding)
+            if (isSelected != this.pushed && !(this.Parent.Parent as mcListPanel).UserIsSliding)
                 this.OnSelectionChanged(isSelected);
         }
 

@@ -527,8 +527,8 @@ namespace brariZa.SmoothListBox
             if (
                 this.Parent != null &&
                 this.Parent.Parent != null &&
-                this.Parent.Parent is brariZa.SmoothListBox.mcListPanel &&
-                (this.Parent.Parent as brariZa.SmoothListBox.mcListPanel).IsDragging)
+                this.Parent.Parent is brariZa.mcListPanel &&
+                (this.Parent.Parent as brariZa.mcListPanel).IsDragging)
                 return;
 
             if (this.MenuItemType == brariZa.Misc.mcMenuItemType.Text || this.MenuItemType == brariZa.Misc.mcMenuItemType.Password)

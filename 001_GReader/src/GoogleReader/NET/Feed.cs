@@ -45,6 +45,7 @@ namespace GoogleReader.NET
 
 		#region - Members -
 
+		[System.Xml.Serialization.XmlIgnore]
 		public Icon Icon
 		{
 			get { return _icon; }
