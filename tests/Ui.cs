@@ -17,6 +17,7 @@ namespace Tests
     static class Ui
     {
         static Control invoker;
+        static Thread loop;
         static readonly object startLock = new object();
 
         static Control Invoker
@@ -29,15 +30,15 @@ namespace Tests
                     {
                         Control control = null;
                         ManualResetEvent ready = new ManualResetEvent(false);
-                        Thread thread = new Thread(delegate ()
+                        loop = new Thread(delegate ()
                         {
                             control = new Control();
                             control.CreateControl();
                             ready.Set();
                             Application.Run();
                         });
-                        thread.IsBackground = true;
-                        thread.Start();
+                        loop.IsBackground = true;
+                        loop.Start();
                         ready.WaitOne();
                         invoker = control;
                     }
@@ -56,6 +57,20 @@ namespace Tests
             });
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        /// <summary>
+        /// Waits for the message loop to end (after Application.Exit); the next Run starts another.
+        /// </summary>
+        public static bool LoopEnded()
+        {
+            lock (startLock)
+            {
+                bool ended = loop.Join(5000);
+                if (ended)
+                    invoker = null;
+                return ended;
+            }
         }
 
         /// <summary>Lets the message loop run until the condition holds or the time is up.</summary>
