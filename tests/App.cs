@@ -23,20 +23,26 @@ namespace Tests
 
         public static Form1 Start()
         {
-            foreach (string name in new[] { "_authenticated", "_feedReady", "_finishedDownloading", "_startedDownloading", "_isAuthenticated" })
-                typeof(GoogleReader.NET.GoogleReader).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, name == "_isAuthenticated" ? (object)false : null);
-            foreach (string name in new[] { "FinishedQueueEvent", "StartedQueueEvent" })
-                typeof(mcQueuedWebRequest).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            mcQueuedWebRequest.Resume();
             Form1 form = new Form1();
             form.Show();
             Ui.PumpUntil(() => List(form).Items.Count > 0 && !List(form).IsEffectRunning);
             return form;
         }
 
-        /// <summary>Deletes what an earlier run stored beside the program.</summary>
+        /// <summary>
+        /// Deletes what an earlier run stored beside the program, and drops the static handlers
+        /// of earlier windows.
+        /// </summary>
         public static void Clean()
         {
+            foreach (string name in new[] { "_authenticated", "_feedReady", "_finishedDownloading", "_startedDownloading", "_isAuthenticated" })
+                typeof(GoogleReader.NET.GoogleReader).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, name == "_isAuthenticated" ? (object)false : null);
+            foreach (string name in new[] { "FinishedQueueEvent", "StartedQueueEvent" })
+                typeof(mcQueuedWebRequest).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            foreach (string name in new[] { "rgoQueuedRequests", "Requests" })
+                ((System.Collections.IList)typeof(mcQueuedWebRequest).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            mcQueuedWebRequest.Resume();
+
             foreach (string name in new[] { "settings", "cache.xml" })
                 File.Delete(Path.Combine(Ui.ProgramPath, name));
         }
