@@ -1,0 +1,181 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using brariZa;
+using brariZa.Misc;
+using brariZa.Network;
+using brariZa.SmoothListBox;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The rules of brariZa that the program's jobs rest on.
+    /// </summary>
+    public class LibraryRulesTests : IDisposable
+    {
+        public LibraryRulesTests() { App.Clean(); }
+
+        public void Dispose() { App.Clean(); }
+
+        [Fact]
+        public void PropertiesLoadReloadAndColours()
+        {
+            string first = Path.GetTempFileName(), second = Path.GetTempFileName();
+            File.WriteAllText(first, "# comment\nname = Ünïcode value \ncolour=255,128,0\nbad=1,2\n");
+            File.WriteAllText(second, "other=x\n");
+            mcPropertyManagement properties = new mcPropertyManagement();
+            properties.Load(first);
+            Assert.Equal("Ünïcode value ", properties.GetValue("name"));
+            Assert.Equal(Color.FromArgb(255, 128, 0), properties.GetColor("colour"));
+            Assert.Throws<IndexOutOfRangeException>(() => properties.GetColor("bad"));
+            properties.Load(second);
+            Assert.Equal(second, properties.Filename);
+            Assert.Equal("", properties.GetValue("name"));
+            Assert.Equal("x", properties.GetValue("other"));
+        }
+
+        [Fact]
+        public void TextHelpers()
+        {
+            Assert.Equal("a & b ü €", mcTools.HTMLDecode("a &amp; b &#252; &euro;"));
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", mcTools.HashMD5String("abc"));
+            Assert.True(mcTools.ContainsAssianCharacters("news 新闻"));
+            Assert.False(mcTools.ContainsAssianCharacters("news ÿ"));
+        }
+
+        [Fact]
+        public void ResourcesLoadByFullOrShortName()
+        {
+            Assert.Equal(new Size(24, 24), mcTools.LoadFromResource("list.check.gif").Size);
+            Assert.Equal(new Size(32, 32), mcTools.LoadFromResource("GReader.Resources.arrow32.png").Size);
+            Assert.Equal(new Size(128, 28), mcTools.LoadFromResource("brariZa.controls.mcButton.ButtonNormal.jpg").Size);
+            Assert.Null(mcTools.LoadFromResource("missing.png"));
+        }
+
+        static mcListPanel ListWithItems(Form form, int count)
+        {
+            mcListPanel list = new mcListPanel();
+            list.Size = new Size(240, 300);
+            form.Controls.Add(list);
+            for (int i = 0; i < count; i++)
+            {
+                mcMenuItemControl item = new mcMenuItemControl("item " + i);
+                item.Size = new Size(100, 30);
+                list.Controls.Add(item);
+            }
+            Ui.PumpUntil(() => list.Items.Cast<Control>().All(c => c.Visible));
+            return list;
+        }
+
+        [Fact]
+        public void ListLaysOutAsListAndGrid()
+        {
+            Ui.Run(delegate
+            {
+                Form form = new Form();
+                form.Show();
+                mcListPanel list = ListWithItems(form, 3);
+                Assert.Equal(new[] { 0, 30, 60 }, list.Items.Cast<Control>().Select(c => c.Top).ToArray());
+                Assert.Equal(240, list.Items[0].Width);
+                Assert.Equal(90, list.ItemsHeight);
+
+                foreach (Control c in list.Items)
+                    c.Width = 100;
+                list.ItemMargin = new Size(8, 8);
+                list.ViewingType = mcListPanel.ViewType.Grid;
+                Assert.Equal(new[] { 8, 124, 8 }, list.Items.Cast<Control>().Select(c => c.Left).ToArray());
+                Assert.Equal(new[] { 8, 8, 62 }, list.Items.Cast<Control>().Select(c => c.Top).ToArray());
+                form.Close();
+            });
+        }
+
+        [Theory]
+        [InlineData(mcListPanel.SlideEffect.SlideOutLeft)]
+        [InlineData(mcListPanel.SlideEffect.SlideOutRight)]
+        [InlineData(mcListPanel.SlideEffect.SlideOutBlind)]
+        [InlineData(mcListPanel.SlideEffect.None)]
+        public void EverySlideEffectEndsWithOldItemsDisposedAndQueueResumed(mcListPanel.SlideEffect effect)
+        {
+            Ui.Run(delegate
+            {
+                Form form = new Form();
+                form.Show();
+                mcListPanel list = ListWithItems(form, 3);
+                Control[] old = list.Items.Cast<Control>().ToArray();
+                list.Clear(effect);
+                Assert.Empty(list.Items);
+                Assert.True(list.IsEffectRunning);
+                Assert.True(Ui.PumpUntil(() => !list.IsEffectRunning));
+                Assert.True(old.All(c => c.IsDisposed));
+                Assert.False(Ui.Field<bool>(new mcQueuedWebRequest(), "Suspended"));
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void SettingItemTypes()
+        {
+            Ui.Run(delegate
+            {
+                Form form = new Form();
+                form.Show();
+                mcListPanel list = ListWithItems(form, 0);
+                mcMenuItem text = new mcMenuItem(), password = new mcMenuItem(), choice = new mcMenuItem(), check = new mcMenuItem(), plain = new mcMenuItem();
+                text.MenuItemType = mcMenuItemType.Text;
+                password.MenuItemType = mcMenuItemType.Password;
+                choice.MenuItemType = mcMenuItemType.TextList;
+                choice.StringList.AddRange(new[] { "a", "b" });
+                choice.Value = "b";
+                check.MenuItemType = mcMenuItemType.CheckedUnchecked;
+                mcMenuItemControl[] controls = new[] { text, password, choice, check, plain }.Select(i => new mcMenuItemControl(i)).ToArray();
+                int clicks = 0;
+                foreach (mcMenuItemControl c in controls)
+                {
+                    list.AddItem(c);
+                    c.Click += delegate { clicks++; };
+                }
+                Ui.PumpUntil(() => controls.All(c => c.Visible));
+
+                App.Press(controls[0]);
+                TextBox box = Ui.Field<TextBox>(controls[0], "txtBox");
+                Assert.True(box.Visible);
+                box.Text = "typed";
+                Assert.Equal("typed", text.Value);
+                Assert.Equal('*', Ui.Field<TextBox>(controls[1], "txtBox").PasswordChar);
+
+                App.Press(controls[2]);
+                Assert.Equal("a", choice.Value);
+                App.Press(controls[3]);
+                Assert.True(check.Checked);
+                App.Press(controls[3]);
+                Assert.False(check.Checked);
+                App.Press(controls[4]);
+                Assert.False(plain.Checked);
+                // edit items raise no Click, the others do
+                Assert.Equal(4, clicks);
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void WebQueueWaitsWhileSuspended()
+        {
+            Ui.Run(delegate
+            {
+                int answers = 0;
+                mcQueuedWebRequest.Suspend();
+                mcQueuedWebRequest.Get("http://127.0.0.1:9/feed", delegate (mcQueuedWebRequest.ResponseObject r) { answers++; });
+                Ui.Pump(300);
+                Assert.Equal(1, mcQueuedWebRequest.QueuedRequests);
+                Assert.Equal(0, answers);
+
+                mcQueuedWebRequest.Resume();
+                Assert.True(Ui.PumpUntil(() => answers == 1));
+                Assert.Equal(0, mcQueuedWebRequest.QueuedRequests);
+            });
+        }
+    }
+}
