@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace brariZa
@@ -12,7 +14,31 @@ namespace brariZa
     {
         private mcForm form;
         private Bitmap buffer;
-        public Bitmap bg;
+        private Bitmap background;
+
+        /// <summary>
+        /// The snapshot behind the form. GDIWrapper.Snapshot gives 16 bits a pixel, which not every
+        /// GDI+ can draw or draw on (libgdiplus can't), so it is kept as a 32 bit copy.
+        /// </summary>
+        public Bitmap bg
+        {
+            get { return background; }
+            set
+            {
+                background = null;
+                if (value == null)
+                    return;
+                Rectangle rect = new Rectangle(Point.Empty, value.Size);
+                background = new Bitmap(rect.Width, rect.Height, PixelFormat.Format32bppArgb);
+                BitmapData from = value.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                BitmapData to = background.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                byte[] pixels = new byte[from.Stride * rect.Height];
+                Marshal.Copy(from.Scan0, pixels, 0, pixels.Length);
+                Marshal.Copy(pixels, 0, to.Scan0, pixels.Length);
+                value.UnlockBits(from);
+                background.UnlockBits(to);
+            }
+        }
 
         public mcFormImpl(mcForm form)
         {

@@ -15,8 +15,10 @@ typedef int (*WNDPROC)(HANDLE, int, int, int);
 static intptr_t next_handle = 0x100;
 static HANDLE new_handle(void) { return next_handle++; }
 
+/* No display device context can be had: GetDC fails with NULL, as Windows does. */
+HANDLE GetDC(HANDLE hwnd) { return 0; }
+
 /* gdi32 */
-HANDLE GetDC(HANDLE hwnd) { return new_handle(); }
 int RoundRect(HANDLE hdc, int l, int t, int r, int b, int w, int h) { return 1; }
 HANDLE CreateSolidBrush(int color) { return new_handle(); }
 HANDLE CreatePen(int style, int width, int color) { return new_handle(); }
