@@ -141,11 +141,20 @@ namespace Tests
                     App.Settle(form);
                     FeedEntryControl item = App.Entries(form).Single();
                     Assert.Equal("No items", item.Entry.EntrySource.Title);
-                    Assert.Equal("Not signed in. Offline.", item.Entry.Title);
+                    Assert.Equal("Not signed in. " + (mcTools.InternetAvailable ? "" : "Offline."), item.Entry.Title);
                 }
                 Assert.Equal("Subscriptions", App.Title(form).Title);
                 form.Close();
             });
+        }
+
+        /// <summary>Paints the list item; a drawing that fails is logged and not kept.</summary>
+        static void Painted(FeedEntryControl item)
+        {
+            using (Bitmap canvas = new Bitmap(item.Width, item.Height))
+            using (Graphics g = Graphics.FromImage(canvas))
+                Ui.Call(item, "OnPaint", new PaintEventArgs(g, item.ClientRectangle));
+            Assert.Equal(1, Ui.Field<System.Collections.Hashtable>(item, "_offScr").Count);
         }
 
         [Fact]
@@ -161,6 +170,14 @@ namespace Tests
                 Assert.Equal(mcListPanel.ViewType.Grid, App.List(form).ViewingType);
                 Ui.PumpUntil(() => App.Entries(form)[2].Visible);
                 Assert.Equal(App.Entries(form)[0].Top, App.Entries(form)[1].Top);
+                Painted(App.Entries(form)[0]);
+
+                Ui.Field<GReader.Settings>(form, "_settings").ViewType = "List";
+                App.Click(form, "Reading");
+                Assert.Equal(mcListPanel.ViewType.List, App.List(form).ViewingType);
+                Ui.PumpUntil(() => App.Entries(form)[2].Visible);
+                Assert.True(App.Entries(form)[1].Top > App.Entries(form)[0].Top);
+                Painted(App.Entries(form)[0]);
 
                 App.Click(form, "MarkAllRead");
                 Assert.True(App.Entries(form).All(c => c.Entry.Read == (c.Entry.ID == "entry1")));

@@ -45,6 +45,7 @@ namespace Tests
                 Assert.True(App.Viewer(form).Visible);
                 Assert.False(App.List(form).Visible);
                 Assert.Equal("entry0", App.Viewer(form).Entry.ID);
+                Assert.Equal("Close", Button(form, "close").Text);
                 Token bold = Tokens(form).First(t => t.Text == "entry");
                 Assert.True(bold.Font.Bold);
                 Assert.False(Tokens(form).First(t => t.Text == "Text ").Font.Bold);
