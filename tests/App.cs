@@ -35,16 +35,25 @@ namespace Tests
         /// </summary>
         public static void Clean()
         {
-            foreach (string name in new[] { "_authenticated", "_feedReady", "_finishedDownloading", "_startedDownloading", "_isAuthenticated" })
-                typeof(GoogleReader.NET.GoogleReader).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, name == "_isAuthenticated" ? (object)false : null);
-            foreach (string name in new[] { "FinishedQueueEvent", "StartedQueueEvent" })
-                typeof(mcQueuedWebRequest).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            foreach (string name in new[] { "rgoQueuedRequests", "Requests" })
-                ((System.Collections.IList)typeof(mcQueuedWebRequest).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-            mcQueuedWebRequest.Resume();
+            // on the UI thread, where the web queue's timer changes the same lists
+            Ui.Run(delegate
+            {
+                foreach (string name in new[] { "_authenticated", "_feedReady", "_finishedDownloading", "_startedDownloading", "_isAuthenticated" })
+                    typeof(GoogleReader.NET.GoogleReader).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, name == "_isAuthenticated" ? (object)false : null);
+                foreach (string name in new[] { "FinishedQueueEvent", "StartedQueueEvent" })
+                    typeof(mcQueuedWebRequest).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                foreach (string name in new[] { "rgoQueuedRequests", "Requests" })
+                    ((System.Collections.IList)typeof(mcQueuedWebRequest).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+                mcQueuedWebRequest.Resume();
 
-            foreach (string name in new[] { "settings", "cache.xml" })
-                File.Delete(Path.Combine(Ui.ProgramPath, name));
+                // Every reader saves the shared feed cache when it is finalized: the cache is emptied
+                // and the earlier readers finalized before the files go.
+                typeof(GoogleReader.NET.GoogleReader).GetField("_feedCache", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                foreach (string name in new[] { "settings", "cache.xml" })
+                    File.Delete(Path.Combine(Ui.ProgramPath, name));
+            });
         }
 
         /// <summary>Stores a cache.xml holding the feeds, as the reader saves it.</summary>

@@ -50,11 +50,13 @@ namespace Tests
         public static void Run(Action action)
         {
             Exception error = null;
-            Invoker.Invoke((MethodInvoker)delegate
+            IAsyncResult done = Invoker.BeginInvoke((MethodInvoker)delegate
             {
                 try { action(); }
                 catch (Exception ex) { error = ex; }
             });
+            if (!done.AsyncWaitHandle.WaitOne(60000))
+                throw new TimeoutException("the UI thread did not run the test within a minute");
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
         }
