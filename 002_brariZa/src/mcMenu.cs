@@ -238,7 +238,8 @@ namespace brariZa {
 				}
 
 				this.DialogResult = DialogResult.OK;
-				// A non-selectable item waits half a second before the form closes.
+				// An item that is more than a plain choice (it checks, edits or cycles) waits half a
+				// second before the form closes, so its new state shows.
 				if (((brariZa.SmoothListBox.mcMenuItemControl)sender).Item.MenuItemType != mcMenuItemType.None) { System.Threading.Thread.Sleep(500); }
 				
 			}

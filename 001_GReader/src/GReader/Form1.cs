@@ -931,8 +931,8 @@ namespace GReader
 
         private mcListPanel.SlideEffect GetSlideDirection()
         {
-            // The list slides one way when moving to a later panel index, the other way for an
-            // earlier one, and uncovers in place when the index is unchanged.
+            // The list slides out left when moving to a later panel index, right for an earlier
+            // one, and as a blind (items to both sides) when the index is unchanged.
             if (mcPanel1.LastControlIndex < mcPanel1.CurrentControlIndex)
             {
                 return mcListPanel.SlideEffect.SlideOutLeft;
