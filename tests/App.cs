@@ -122,4 +122,14 @@ namespace Tests
             Ui.Pump(200);
         }
     }
+
+    /// <summary>
+    /// A test that starts from, and leaves, a program folder without stored settings or cache.
+    /// </summary>
+    public abstract class ProgramFilesTest : IDisposable
+    {
+        protected ProgramFilesTest() { App.Clean(); }
+
+        public void Dispose() { App.Clean(); }
+    }
 }

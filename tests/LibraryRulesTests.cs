@@ -14,12 +14,8 @@ namespace Tests
     /// <summary>
     /// The rules of brariZa that the program's jobs rest on.
     /// </summary>
-    public class LibraryRulesTests : IDisposable
+    public class LibraryRulesTests : ProgramFilesTest
     {
-        public LibraryRulesTests() { App.Clean(); }
-
-        public void Dispose() { App.Clean(); }
-
         [Fact]
         public void PropertiesLoadReloadAndColours()
         {

@@ -19,12 +19,8 @@ namespace Tests
     /// <summary>
     /// What brariZa offers its callers besides what GReader uses.
     /// </summary>
-    public class LibraryTests : IDisposable
+    public class LibraryTests : ProgramFilesTest
     {
-        public LibraryTests() { App.Clean(); }
-
-        public void Dispose() { App.Clean(); }
-
         /// <summary>
         /// Shows the dialog and runs the action from its message loop once the condition holds.
         /// A failing action, or a condition that never holds, closes the dialog and fails the test.

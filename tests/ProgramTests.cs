@@ -17,12 +17,8 @@ namespace Tests
     /// <summary>
     /// GReader's jobs, run through Form1 as the program builds it.
     /// </summary>
-    public class ProgramTests : IDisposable
+    public class ProgramTests : ProgramFilesTest
     {
-        public ProgramTests() { App.Clean(); }
-
-        public void Dispose() { App.Clean(); }
-
         [Fact]
         public void StartShowsHomeFromLocaleAndTheme()
         {

@@ -12,12 +12,8 @@ namespace Tests
     /// <summary>
     /// The rules the lists rest on: parsing the reader's XML, the feed cache, and what is stored.
     /// </summary>
-    public class ReaderTests : IDisposable
+    public class ReaderTests : ProgramFilesTest
     {
-        public ReaderTests() { App.Clean(); }
-
-        public void Dispose() { App.Clean(); }
-
         const string Atom = @"<feed xmlns='http://www.w3.org/2005/Atom' xmlns:gr='http://www.google.com/schemas/reader/atom/'>
   <id>tag:google.com,2005:reader/user/1/state/com.google/reading-list</id>
   <title>Reading &amp;amp; list</title>

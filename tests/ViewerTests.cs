@@ -14,12 +14,8 @@ namespace Tests
     /// <summary>
     /// The entry viewer as Form1 opens it.
     /// </summary>
-    public class ViewerTests : IDisposable
+    public class ViewerTests : ProgramFilesTest
     {
-        public ViewerTests() { App.Clean(); }
-
-        public void Dispose() { App.Clean(); }
-
         static Form1 OpenFirstEntry()
         {
             App.Cache(App.Feed(App.ReadingListUrl, 3));
