@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -152,6 +153,30 @@ namespace Tests
                 Assert.False(plain.Checked);
                 // edit items raise no Click, the others do
                 Assert.Equal(4, clicks);
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void HtmlKeepsTheLastWordItsLineAndTextAngleBrackets()
+        {
+            Ui.Run(delegate
+            {
+                Form form = new Form();
+                form.Show();
+                HTMLPanel html = new HTMLPanel();
+                html.Size = new Size(60, 200);
+                form.Controls.Add(html);
+                List<Token> tokens = Ui.Field<List<Token>>(html, "m_tokens");
+                html.Text = "A wren sang at dawn.";
+                Token last = tokens.Last(t => !string.IsNullOrEmpty(t.Text));
+                Assert.Equal("dawn.", last.Text);
+                // the word wrapped alone onto the last line, which the page still holds
+                Assert.Equal(0, last.ClientRectangle.Left);
+                Assert.True(last.ClientRectangle.Bottom <= Ui.Field<int>(html, "m_bitmap_length"));
+
+                html.Text = ">> tiny <b>GReader</b>";
+                Assert.Equal(new[] { ">> ", "tiny ", "GReader" }, tokens.Where(t => !string.IsNullOrEmpty(t.Text)).Select(t => t.Text).ToArray());
                 form.Close();
             });
         }

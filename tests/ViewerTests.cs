@@ -132,7 +132,7 @@ namespace Tests
             Ui.Run(delegate
             {
                 Form1 form = OpenFirstEntry();
-                // Mono here opens no mailto: link (no program handles it), so the start fails.
+                // Mono here opens no address with Process.Start, so the start fails.
                 Exception error = Record.Exception(() => Button(form, "email").PerformClick());
                 Assert.IsType<System.ComponentModel.Win32Exception>(error);
                 Assert.Contains("FeedEntry.Email", error.StackTrace);

@@ -336,13 +336,13 @@ namespace brariZa
 						// Wraps when the word would pass the usable width. Example: width 180,
 						// left 150, nextLeft 0 and a word 40 wide give 190 > 180, so the word
 						// starts a new line at nextLeft and the page grows by the tallest height
-						// seen on the previous line.
+						// seen on the previous line; the new line's height starts at this word's.
 						if (left + nextLeft + siz.Width > width)
 						{
 							// and move to the next line
 							left = nextLeft;
 							m_bitmap_length += maxY;
-							maxY = m_tokens[i].ClientRectangle.Height;
+							maxY = siz.Height;
 						}
 						m_tokens[i].ClientRectangle = new Rectangle(left + nextLeft, m_bitmap_length, siz.Width, siz.Height);
 						left += siz.Width;
@@ -687,8 +687,9 @@ namespace brariZa
 			{
 				Token o = new Token();
 				// Outside a tag, a space ends a word; '<' ends the current word and starts a tag,
-				// '>' closes the tag. Tag text in sb2 keeps both the '<' and the '>'.
-				if ((m_text[i] == ' ' && tag == false) || (m_text[i] == '<') || (m_text[i] == '>'))
+				// and inside a tag '>' closes it (outside one it is text). Tag text in sb2 keeps
+				// both the '<' and the '>'.
+				if ((m_text[i] == ' ' && tag == false) || (m_text[i] == '<') || (m_text[i] == '>' && tag == true))
 				{
 					if (m_text[i] == ' ' || m_text[i] == '<')
 					{
@@ -770,6 +771,14 @@ namespace brariZa
 					}
 				}
 
+			}
+			// The word still pending at the end of the text becomes a token like any other.
+			if (sb.Length > 0)
+			{
+				Token o = new Token();
+				o.Text = sb.ToString().Replace("&#8364;", "€").Replace("&nbsp;", " ").Replace("&#252;", "ü");
+				o.Tag = string.Empty;
+				m_tokens.Add(o);
 			}
 		}
 
