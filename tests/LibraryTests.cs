@@ -207,6 +207,9 @@ namespace Tests
                 Assert.Contains(Enumerable.Range(40, 150).SelectMany(x => Enumerable.Range(0, 30).Select(y => painted.GetPixel(x, y).R)), r => r < 128);
                 TapOn(button);
                 Assert.Equal(1, clicks);
+                // the panel slides open to the bottom of its visible mcControls
+                panel.SlideOpen();
+                Assert.True(Ui.PumpUntil(() => panel.Height == 106));
 
                 mcForm mcform = new mcForm();
                 mcPictureBox onForm = new mcPictureBox();
@@ -274,8 +277,7 @@ namespace Tests
         [Fact]
         public void SettingsAndXmlValuesAreSavedAndLoaded()
         {
-            // The hidden separator leaves the file name joined to the program folder's name.
-            string settingsFile = Ui.ProgramPath + "mcSettings.xml";
+            string settingsFile = Path.Combine(Ui.ProgramPath, "mcSettings.xml");
             File.Delete(settingsFile);
             Settings.SetValue("user", "ann");
             Settings.Save();
@@ -292,10 +294,10 @@ namespace Tests
             XMLWrapper read = new XMLWrapper("test.xml");
             Assert.Equal("ann", read.GetValue("/settings/user/name", "x"));
             Assert.Equal("ann@example.org", read.GetValue("/settings/user/mail", "x"));
-            Assert.Null(read.GetValue("/settings/user/phone", "x"));
+            Assert.Equal("x", read.GetValue("/settings/user/phone", "x"));
             // The hidden path separator makes each new path build its parents again.
             Assert.Equal(2, Ui.Field<System.Xml.XmlDocument>(read, "doc").SelectNodes("/settings/user").Count);
-            File.Delete(Ui.ProgramPath + "mcSettings.xmltest.xml");
+            File.Delete(Path.Combine(Ui.ProgramPath, "mcSettings.xmltest.xml"));
             File.Delete(settingsFile);
         }
 
@@ -359,8 +361,7 @@ namespace Tests
         [Fact]
         public void SoundFromResourceIsExtractedAndPlayed()
         {
-            // The hidden separator joins the program folder's name and the resource name.
-            string file = Ui.ProgramPath + "Tests.beep.wav";
+            string file = Path.Combine(Ui.ProgramPath, "Tests.beep.wav");
             File.Delete(file);
             WMPce player = new WMPce();
             player.PlaySoundFromResource("Tests.beep.wav");

@@ -182,6 +182,25 @@ namespace Tests
         }
 
         [Fact]
+        public void CachedSubscriptionsShowTheirUnreadCounts()
+        {
+            Feed subscriptions = new Feed(@"<object><list name='subscriptions'>
+                <object><string name='id'>feed/http://example.org/a</string><string name='title'>A</string></object></list></object>");
+            Feed a = App.Feed("http://example.org/a", 3);
+            a.ID = "tag:google.com,2005:reader/feed/http://example.org/a";
+            App.Cache(subscriptions, a);
+            Ui.Run(delegate
+            {
+                Form1 form = App.Start();
+                App.Click(form, "Feeds");
+                FeedEntry entry = App.Entries(form).Single().Entry;
+                Assert.Equal("A", entry.Title);
+                Assert.Equal(2, entry.UnreadCount);
+                form.Close();
+            });
+        }
+
+        [Fact]
         public void SignInQueuesLoginAndSignOutOffersItAgain()
         {
             Ui.Run(delegate
@@ -237,7 +256,8 @@ namespace Tests
             {
                 Form1 form = App.Start();
                 App.Tap(form, "Hide");
-                Assert.False(form.IsDisposed);
+                // the window manager iconifies the window a moment later
+                Assert.True(Ui.PumpUntil(() => form.WindowState == FormWindowState.Minimized));
                 form.Close();
             });
         }

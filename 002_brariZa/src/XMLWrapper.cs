@@ -132,8 +132,7 @@ namespace brariZa
             {
                 if (string.IsNullOrEmpty(key))
                 {
-                    // Returns null and never the default value, both for an empty key and for a
-                    // missing node.
+                    // An empty key gives null; a missing node gives the default value.
                     return null;
                 }
 
@@ -145,7 +144,7 @@ namespace brariZa
                 XmlNode nodes = doc.SelectSingleNode(key);
                 if (nodes == null)
                 {
-                    return null;
+                    return defaultValue;
                 }
                 else
                 {

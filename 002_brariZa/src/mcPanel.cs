@@ -345,7 +345,8 @@ namespace brariZa
 
 			foreach (Control cc in this.Controls)
 			{
-				if (cc.Visible)
+				// An mcControl keeps its window hidden and holds its visibility in its own Visible.
+				if ((cc is mcControl) ? ((mcControl)cc).Visible : cc.Visible)
 				{
 					if (r1.X > cc.Left)		r1.X = cc.Left;
 					if (r1.Y > cc.Top)		r1.Y = cc.Top;

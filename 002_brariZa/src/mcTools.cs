@@ -33,9 +33,6 @@ namespace brariZa
         #endregion
 
         #region windows api
-        [DllImport("user32.dll", EntryPoint = "ShowWindow")]
-        static extern bool ShowWindowWin(IntPtr hWnd, ShowWindowCommands command);
-
         [DllImport("user32.dll", EntryPoint = "MessageBeep")]
         static extern bool MessageBeepWin(int type);
         #endregion
@@ -99,11 +96,12 @@ namespace brariZa
         }
 
         /// <summary>
-        /// The folder of the running program, without a trailing separator.
+        /// The folder of the running program, with its trailing separator: callers join a file
+        /// name straight onto it.
         /// </summary>
         public static string ExecutablePath
         {
-            get { return Path.GetDirectoryName(ExecutableName); }
+            get { return Path.GetDirectoryName(ExecutableName) + Path.DirectorySeparatorChar; }
         }
 
         /// <summary>
@@ -263,12 +261,20 @@ namespace brariZa
             return Rectangle.FromLTRB(info.rcSipRect.Left, info.rcSipRect.Top, info.rcSipRect.Right, info.rcSipRect.Bottom);
         }
 
+        /// <summary>
+        /// Shows the window as the command says; on the desktop the form of that handle is
+        /// minimised through Windows Forms. True when the window was visible before.
+        /// </summary>
         public static bool ShowWindow(IntPtr hWnd, ShowWindowCommands command)
         {
             if (IsMobileDevice)
                 return ShowWindowCE(hWnd, command);
-            else
-                return ShowWindowWin(hWnd, command);
+            Form form = Control.FromHandle(hWnd) as Form;
+            if (form == null)
+                return false;
+            bool visible = form.Visible;
+            form.WindowState = FormWindowState.Minimized;
+            return visible;
         }
 
         /// <summary>

@@ -58,5 +58,4 @@ int SendMessageW(HANDLE hwnd, int msg, int wparam, int lparam) { return 0; }
 HANDLE GetForegroundWindow(void) { return 1; }
 /* The foreground window is taken to fill a 240 x 320 screen, the device size the forms are made for. */
 int GetWindowRect(HANDLE hwnd, RECT *rect) { rect->left = 0; rect->top = 0; rect->right = 240; rect->bottom = 320; return 1; }
-int ShowWindow(HANDLE hwnd, int command) { return 1; }
 int MessageBeep(int type) { return 1; }

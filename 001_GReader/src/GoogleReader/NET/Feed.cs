@@ -91,6 +91,7 @@ namespace GoogleReader.NET
 		public Types.FormatType FormatType
 		{
 			get { return _formatType; }
+			set { _formatType = value; }
 		}
 		
 		#endregion
@@ -200,7 +201,7 @@ namespace GoogleReader.NET
 		{
 			_id  = "subscriptions/com.google";
 			_title = "Subscriptions";
-			_url = "http://www.google.com/reader/api/0/subscription/list";
+			_url = "https://www.google.com/reader/api/0/subscription/list";
 
 			XmlNodeList nodes = doc.SelectNodes("/object/list/object", nsmgr);
 			FeedEntry fe = null;
