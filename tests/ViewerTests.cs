@@ -61,9 +61,7 @@ namespace Tests
                 Assert.Equal("entry0", App.Viewer(form).Entry.ID);
                 Button(form, "next").PerformClick();
                 Assert.Equal("entry1", App.Viewer(form).Entry.ID);
-                SwipeArgs left = new SwipeArgs();
-                left.SwipeDirection = mcBaseControl.SwipeDirection.Left;
-                Ui.Call(App.Viewer(form), "html_Swipe", null, left);
+                Button(form, "next").PerformClick();
                 Assert.Equal("entry2", App.Viewer(form).Entry.ID);
                 Button(form, "next").PerformClick();
                 Assert.Equal("entry2", App.Viewer(form).Entry.ID);

@@ -10,7 +10,7 @@ namespace GReader
 {
 	/// <summary>
 	/// Shows one entry as HTML, with a bottom panel of buttons for what FeedEntry offers: close,
-	/// previous, next (also by swiping left or right), read/unread, star, like, share and e-mail.
+	/// previous, next, read/unread, star, like, share and e-mail.
 	/// The top row is shown; dragging the panel up shows the rest.
 	/// </summary>
 	public class FeedViewerControl : UserControl
@@ -179,14 +179,6 @@ namespace GReader
 				ItemUpdated(this, EventArgs.Empty);
 		}
 
-		void html_Swipe(object sender, SwipeArgs e)
-		{
-			if (e.SwipeDirection == mcBaseControl.SwipeDirection.Left)
-				next_Click(this, EventArgs.Empty);
-			else if (e.SwipeDirection == mcBaseControl.SwipeDirection.Right)
-				previous_Click(this, EventArgs.Empty);
-		}
-
 		void close_Click(object sender, EventArgs e)
 		{
 			if (Hidden != null)
@@ -272,7 +264,6 @@ namespace GReader
 			this.panel.Size = new Size(240, 38);
 			this.panel.PanelIsOpen = false;
 			this.html.Dock = DockStyle.Fill;
-			this.html.Swipe += new mcBaseControl.SwipeEventHandler(html_Swipe);
 			this.AutoScaleDimensions = new SizeF(96F, 96F);
 			this.AutoScaleMode = AutoScaleMode.Dpi;
 			this.Controls.Add(this.html);
