@@ -693,10 +693,7 @@ namespace brariZa
 				{
 					if (m_text[i] == ' ' || m_text[i] == '<')
 					{
-						o.Text = sb.ToString();
-						o.Text = o.Text.Replace("&#8364;", "€");
-						o.Text = o.Text.Replace("&nbsp;", " ");
-						o.Text = o.Text.Replace("&#252;", "ü");
+						o.Text = DecodeEntities(sb.ToString());
 						// The space is kept on the word token so measured widths include it.
 						if (m_text[i] == ' ')
 						{
@@ -776,7 +773,7 @@ namespace brariZa
 			if (sb.Length > 0)
 			{
 				Token o = new Token();
-				o.Text = sb.ToString().Replace("&#8364;", "€").Replace("&nbsp;", " ").Replace("&#252;", "ü");
+				o.Text = DecodeEntities(sb.ToString());
 				o.Tag = string.Empty;
 				m_tokens.Add(o);
 			}
@@ -785,6 +782,14 @@ namespace brariZa
 
 		#region help statics
 		public delegate void RecreateDelegate(bool tokenize);
+
+		/// <summary>
+		/// Replaces the character references a word token may hold.
+		/// </summary>
+		private static string DecodeEntities(string word)
+		{
+			return word.Replace("&#8364;", "€").Replace("&nbsp;", " ").Replace("&#252;", "ü");
+		}
 
 		/// <summary>
 		/// Resolves url against the document folder; with an empty document url is returned
