@@ -156,12 +156,14 @@ namespace Tests
         [Fact]
         public void CachedFeedIsListedAndTiled()
         {
-            App.Cache(App.Feed(App.ReadingListUrl, 3));
+            Feed feed = App.Feed(App.ReadingListUrl, 3);
+            feed.Entries[2].Title = "新闻 2";
+            App.Cache(feed);
             Ui.Run(delegate
             {
                 Form1 form = App.Start();
                 App.Click(form, "Reading");
-                Assert.Equal(new[] { "Entry 0", "Entry 1", "Entry 2" }, App.Entries(form).Select(c => c.Entry.Title).ToArray());
+                Assert.Equal(new[] { "Entry 0", "Entry 1", "新闻 2" }, App.Entries(form).Select(c => c.Entry.Title).ToArray());
                 Assert.Equal(new[] { true, false, true }, App.Entries(form).Select(c => c.Font.Bold).ToArray());
                 Assert.Equal(mcListPanel.ViewType.Grid, App.List(form).ViewingType);
                 Ui.PumpUntil(() => App.Entries(form)[2].Visible);
@@ -174,10 +176,25 @@ namespace Tests
                 Ui.PumpUntil(() => App.Entries(form)[2].Visible);
                 Assert.True(App.Entries(form)[1].Top > App.Entries(form)[0].Top);
                 Painted(App.Entries(form)[0]);
+                // a title in Chinese is painted with its own font
+                Painted(App.Entries(form)[2]);
 
                 App.Click(form, "MarkAllRead");
                 Assert.True(App.Entries(form).All(c => c.Entry.Read == (c.Entry.ID == "entry1")));
                 form.Close();
+            });
+        }
+
+        [Fact]
+        public void EntryControlOfAMenuItemLetsGoOfItsPushedLook()
+        {
+            Ui.Run(delegate
+            {
+                FeedEntryControl control = new FeedEntryControl(new mcMenuItem());
+                App.Press(control);
+                Assert.True(Ui.Field<bool>(control, "_pushed"));
+                Assert.True(Ui.PumpUntil(() => !Ui.Field<bool>(control, "_pushed"), 2000));
+                control.Dispose();
             });
         }
 

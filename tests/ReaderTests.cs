@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using brariZa.Network;
 using GoogleReader.NET;
 using GReader;
@@ -31,17 +32,24 @@ namespace Tests
     <source gr:stream-id='feed/http://example.org/rss'><id>src1</id><title>Example</title></source>
   </entry>
   <entry><id>e2</id><title>No date</title></entry>
-  <entry><id>e3</id><title>After</title><published>2010-05-02T10:00:00Z</published></entry>
+  <entry><id>e3</id><title>After</title><published>2010-05-02T10:00:00Z</published>
+    <category term='user/1/state/com.google/read' label='read'/>
+    <category term='user/1/state/com.google/kept-unread' label='kept-unread'/></entry>
 </feed>";
 
         [Fact]
-        public void AtomEntriesAreReadUntilOneLacksItsDate()
+        public void AtomEntriesAreReadAlsoWithoutDateOrSource()
         {
             Feed feed = new Feed(Atom);
             Assert.Equal(Types.FormatType.GoggleAtom, feed.FormatType);
             Assert.Equal("Reading & list", feed.Title);
             Assert.Equal(App.ReadingListUrl, feed.Url);
-            FeedEntry entry = feed.Entries.Single();
+            Assert.Equal(new[] { "e1", "e2", "e3" }, feed.Entries.Select(e => e.ID).ToArray());
+            Assert.Equal(DateTime.MaxValue, feed.Entries[1].Published);
+            Assert.Equal("", feed.Entries[1].EntrySource.Url);
+            // kept unread, though it was read once
+            Assert.False(feed.Entries[2].Read);
+            FeedEntry entry = feed.Entries[0];
             Assert.Equal("Unknown Author", entry.Author);
             Assert.Equal("<b>short</b>", entry.Summary);
             Assert.Equal("http://example.org/1", entry.Url);
@@ -117,6 +125,48 @@ namespace Tests
             {
                 GoogleReader.NET.GoogleReader.FeedReady -= handler;
             }
+        }
+
+        /// <summary>The callback of the request that waits first in the web queue.</summary>
+        static mcQueuedWebRequest.ResponseCallbackType Waiting()
+        {
+            object queued = ((System.Collections.IList)typeof(mcQueuedWebRequest).GetField("rgoQueuedRequests", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))[0];
+            return (mcQueuedWebRequest.ResponseCallbackType)queued.GetType().GetProperty("Callback").GetValue(queued, null);
+        }
+
+        static mcQueuedWebRequest.ResponseObject Answer(string body, int error)
+        {
+            mcQueuedWebRequest.ResponseObject response = new mcQueuedWebRequest.ResponseObject();
+            response.Response = body;
+            response.Error = error;
+            return response;
+        }
+
+        [Fact]
+        public void RefusedLoginFailedTokenAndUncachedTagEditChangeNothing()
+        {
+            App.Cache(App.Feed(App.ReadingListUrl, 1));
+            Ui.Run(delegate
+            {
+                GoogleReader.NET.GoogleReader reader = new GoogleReader.NET.GoogleReader("ann", "wrong");
+                mcQueuedWebRequest.Suspend();
+                // the server refuses the login: no session cookie, no token request
+                reader.Authenticate();
+                Waiting()(Answer("Error=BadAuthentication\n", -1));
+                Assert.Null(GoogleReader.NET.GoogleReader.AuthenticationCookie);
+                Assert.Equal(1, mcQueuedWebRequest.QueuedRequests);
+
+                // a token answer with an error code signs nobody in
+                GoogleReader.NET.GoogleReader.GetToken(true);
+                Waiting()(Answer("token", 401));
+                Assert.False(reader.IsAuthenticated);
+
+                // an accepted tag edit of an entry no longer cached is answered without a fault
+                reader.IsAuthenticated = true;
+                GoogleReader.NET.GoogleReader.AddTag("gone", "read");
+                Waiting()(Answer("OK", -1));
+                Assert.False(GoogleReader.NET.GoogleReader.GetFeedEntry("entry0").Read);
+            });
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace GReader
 
 		// fonts
 		Font         _fontSmall		= new Font(FontFamily.GenericSansSerif, 7f, FontStyle.Regular);	
-		Font		 _fontCN        = null;
+		Font		 _fontCN        = new Font(FontFamily.GenericSansSerif, 10, FontStyle.Regular);
 		
 		// caching
 		Hashtable 	 _offScr        = new Hashtable();                      
@@ -89,6 +89,8 @@ namespace GReader
 	        {
 		        InitializeComponent();
 		        this.Disposed += new EventHandler(FeedEntryControl_Disposed);
+				_unPushTimer.Interval = 400;
+				_unPushTimer.Tick += new EventHandler(_unPushTimer_Tick);
 		        Init();
 				Item = item;
 	        }
@@ -102,7 +104,9 @@ namespace GReader
 				_unPushTimer.Dispose();
 			}
 			if (_offScr!=null)
-				_offScr.Clear();	
+				ClearOffScreenCache();
+			if (_entry!=null)
+				_entry.Changed -= new FeedEntry.ChangedEventHandler(Entry_Changed);
 			if (_font!=null)
 				_font.Dispose();
 			if (_fontSmall!=null)
@@ -370,6 +374,9 @@ namespace GReader
 			}
 			set 
 			{ 
+				// The control stops listening to the entry it showed before.
+				if (_entry!=null)
+					_entry.Changed -= new FeedEntry.ChangedEventHandler(Entry_Changed);
 				_entry = value;
 
 				// The teaser image is requested at the current control size, so entries assigned
@@ -558,17 +565,17 @@ namespace GReader
 	        #region EntryEvents
 		void Entry_Changed(object sender, string action)
 		{
-            // The cache is cleared before the thread check, so it runs on whichever thread raised
-            // Changed.
-            ClearOffScreenCache();
 			try
             {
-                // Changed may be raised off the UI thread; Invalidate is marshalled with Invoke,
-                // and a control disposed in the meantime is ignored.
+                // Changed may be raised off the UI thread; it is handled again on the UI thread, where
+                // the cache is cleared and painted, and a control disposed in the meantime is ignored.
                 if (this.InvokeRequired)
-                    this.Invoke(new VoidDelegate(this.Invalidate));
+                    this.Invoke(new FeedEntry.ChangedEventHandler(Entry_Changed), sender, action);
                 else
+                {
+                    ClearOffScreenCache();
                     this.Invalidate();
+                }
 			}
             catch (System.ObjectDisposedException) { }
             catch (Exception ex)

@@ -8,7 +8,7 @@ namespace GReader
         /// <summary>
         /// The main entry point for the application.
         /// </summary>
-        [MTAThread]
+        [STAThread]
         static void Main()
         {
             // No Application.EnableVisualStyles call; the form runs with classic styles.

@@ -58,9 +58,10 @@ namespace GReader
 
                 FileStream fStream;
                 fStream = new FileStream(mcTools.ExecutablePath+"/theme/current/mipmap.png", FileMode.Open, FileAccess.Read);
-                MipMap = new Bitmap(fStream);
-                // The stream must be closed before the directory is deleted; the Bitmap is built
-                // from it while it is still open.
+                // The stream must be closed before the directory is deleted, so the mipmap is a copy
+                // made while it is still open and needs no stream afterwards.
+                using (Bitmap fromStream = new Bitmap(fStream))
+                    MipMap = new Bitmap(fromStream);
                 fStream.Close();
 
                 Directory.Delete(mcTools.ExecutablePath + "/theme/current/", true);

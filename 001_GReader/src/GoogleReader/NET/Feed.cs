@@ -237,16 +237,16 @@ namespace GoogleReader.NET
 					fe.Title		= mcTools.HTMLDecode(SafeGetInnerText(entryNode, "./x:title", nsmgr));
 					fe.Url			= SafeGetAttribute(entryNode, "./x:link[@rel='alternate']", "href", nsmgr);
 					fe.ID			= SafeGetInnerText(entryNode, "./x:id", nsmgr);
-					// A missing published element gives an empty string, which throws here. The
-					// catch then ends the loop, and entries already added stay.
-					fe.Published	= DateTime.Parse(SafeGetInnerText(entryNode, "./x:published", nsmgr));
+					// An entry without a published element keeps DateTime.MaxValue, no date.
+					string published = SafeGetInnerText(entryNode, "./x:published", nsmgr);
+					if (published != "")
+						fe.Published	= DateTime.Parse(published);
 					fe.Author		= SafeGetInnerText(entryNode, "./x:author/x:name", nsmgr).Replace("(author unknown)", "Unknown Author");
 
 					fe.EntrySource.ID		= SafeGetInnerText(entryNode, "./x:source/x:id", nsmgr);
 					fe.EntrySource.Title	= mcTools.HTMLDecode(SafeGetInnerText(entryNode, "./x:source/x:title", nsmgr));
-					// This throws when the entry has no source element or no gr:stream-id
-					// attribute, with the same effect.
-					fe.EntrySource.Url		= entryNode.SelectSingleNode("./x:source", nsmgr).Attributes["gr:stream-id"].Value;
+					// An entry with no source element or no gr:stream-id attribute has no source URL.
+					fe.EntrySource.Url		= SafeGetAttribute(entryNode, "./x:source", "gr:stream-id", nsmgr);
                     
 					XmlNodeList cats = entryNode.SelectNodes("./x:category", nsmgr);
 					foreach(XmlNode cat in cats)
@@ -262,7 +262,7 @@ namespace GoogleReader.NET
 							if(cat.Attributes["label"].Value == "read")
 								fe.Read = true;
 							if(cat.Attributes["label"].Value == "kept-unread")
-								fe.Read = true;
+								fe.Read = false;
 							if(cat.Attributes["label"].Value == "starred")
 								fe.Starred = true;
 							if(cat.Attributes["label"].Value == "like")

@@ -317,7 +317,8 @@ namespace GoogleReader.NET
 											{
 												try
 												{
-													_teaserImage = (Bitmap)new Bitmap(stream).Clone();
+													using (Bitmap fromStream = new Bitmap(stream))
+														_teaserImage = (Bitmap)fromStream.Clone();
 													_teaserImageSourceMD5 = mcTools.HashMD5String(response.Url);
 													_teaserImage.Save(mcTools.ExecutablePath + "/cache/t_" + _teaserImageSourceMD5, System.Drawing.Imaging.ImageFormat.Jpeg);
 													PrepareTeaserImage();
@@ -331,6 +332,8 @@ namespace GoogleReader.NET
 												}
 											}
 										}
+										else
+											_creatingTeaserImage = false;
 									});
 							}
 							else
@@ -343,9 +346,10 @@ namespace GoogleReader.NET
 									PrepareTeaserImage();
 									stream.Close();
 								}
+								_creatingTeaserImage = false;
 							}
 							
-							_creatingTeaserImage = false;
+							// A download still running clears the flag when its answer comes.
 							return;
 						}
 					}
@@ -392,9 +396,10 @@ namespace GoogleReader.NET
 		internal void Email()
 		{
 			string content = (string.IsNullOrEmpty(Content)) ? GetPlainFromHTML(Summary) : GetPlainFromHTML(Content);
-			string text = @"Sent by 'tiny GReader' for Windows Mobile.%0D%0AOriginal Entry: " + Url.Replace("&amp;", "%26").Replace("&", "%26") + @"%0D%0A%0D%0A";
-			text += content;
-			System.Diagnostics.Process.Start(String.Format("mailto:?subject={0}&body={1}", "tiny GReader: " + Title, text), "");
+			// Subject, body and address are escaped, so '&', '?' or '#' in them can't cut the link.
+			string text = @"Sent by 'tiny GReader' for Windows Mobile.%0D%0AOriginal Entry: " + Uri.EscapeDataString(Url.Replace("&amp;", "&")) + @"%0D%0A%0D%0A";
+			text += Uri.EscapeDataString(content);
+			System.Diagnostics.Process.Start(String.Format("mailto:?subject={0}&body={1}", Uri.EscapeDataString("tiny GReader: " + Title), text), "");
 		}
 
 		#region Misc..

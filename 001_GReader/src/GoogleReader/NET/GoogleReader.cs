@@ -263,7 +263,7 @@ namespace GoogleReader.NET
 
         /// <summary>
         /// Outside finalization the write runs on a new thread, so callers are not blocked on disk
-        /// I/O but two saves may overlap.
+        /// I/O; SerializationHelper writes one save at a time.
         /// </summary>
         private void SerializeToXML()
         {
@@ -345,9 +345,10 @@ namespace GoogleReader.NET
 
             mcQueuedWebRequest.Post(url, null, post, delegate(mcQueuedWebRequest.ResponseObject response)
             {
-                // An empty response leaves all fields unchanged and raises no Authenticated or
-                // FinishedDownloading event.
-                if (!response.Response.Equals(string.Empty))
+                // An empty response, or one without the SID, LSID and Auth keys (a refused login),
+                // leaves all fields unchanged and raises no Authenticated or FinishedDownloading
+                // event.
+                if (response.Response.IndexOf("SID=") >= 0 && response.Response.IndexOf("LSID=") >= 0 && response.Response.IndexOf("Auth=") >= 0)
                 {
                     // split google response and get the values
                     int sind = response.Response.IndexOf("SID=") + 4;
@@ -382,9 +383,8 @@ namespace GoogleReader.NET
                 {
                     _token = response.Response;
                      _isAuthenticated = false;
-                    // && binds tighter than ||, so a positive error code also counts as
-                    // authenticated, even with an empty token.
-                    if ((!String.IsNullOrEmpty(_token)) && (response.Error == -1) || response.Error > 0)
+                    // Only a token that came without an error code signs in.
+                    if ((!String.IsNullOrEmpty(_token)) && (response.Error == -1))
                     {
                         // Starts the 25-minute validity window checked by IsTokenValid.
                         tokenReceived = DateTime.Now;
@@ -548,9 +548,8 @@ namespace GoogleReader.NET
             string uritype = "";
             if (type == Types.FeedType.Subscriptions)
             {
-                // The format string has no placeholder, so the read-filter argument is dropped and
-                // the URL stays unchanged.
-                uritype = String.Format("https://www.google.com/reader/api/0/subscription/list?", _showReadItems ? "" : "&xt=user/-/state/com.google/read");
+                // Without read items the read filter is appended.
+                uritype = String.Format("https://www.google.com/reader/api/0/subscription/list?{0}", _showReadItems ? "" : "&xt=user/-/state/com.google/read");
             }
             else if (type == Types.FeedType.UnreadCount)
             {
@@ -772,10 +771,11 @@ namespace GoogleReader.NET
                     //response
                     if (response.Response == "OK")
                     {
-                        // The entry must still be cached; if it was replaced or evicted, fe is
-                        // null.
+                        // An entry no longer cached has nothing to update.
                         FeedEntry fe = GetFeedEntry(feedEntryID);
-                        
+                        if (fe == null)
+                            return;
+
                         if( action == "add" && tag == "read")
                             fe.Read = true;
                         if (action == "remove" && tag == "read")
