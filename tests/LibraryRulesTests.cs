@@ -89,6 +89,70 @@ namespace Tests
             });
         }
 
+        /// <summary>A finger drag on the list from one height to another, then let go.</summary>
+        static void Drag(mcListPanel list, int fromY, int toY)
+        {
+            Ui.Call(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, fromY, 0));
+            Ui.Call(list, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 100, toY, 0));
+            Ui.Call(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 100, toY, 0));
+        }
+
+        [Fact]
+        public void ListGoesBackToTheTopWhenItsContentFitsOrIsCleared()
+        {
+            Ui.Run(delegate
+            {
+                Form form = new Form();
+                form.Show();
+                // ten items fill the list exactly: dragged and let go, they move back
+                mcListPanel list = ListWithItems(form, 10);
+                Control container = list.Items[0].Parent;
+                Drag(list, 250, 150);
+                Assert.True(Ui.PumpUntil(() => !list.IsSliding));
+                Assert.Equal(0, container.Top);
+
+                // a list scrolled down, cleared and filled again shows its first new item
+                for (int i = 0; i < 10; i++)
+                    list.AddItem(new mcMenuItemControl("more " + i));
+                Ui.PumpUntil(() => list.ItemsHeight == 600);
+                Drag(list, 250, 150);
+                Assert.True(Ui.PumpUntil(() => !list.IsSliding));
+                Assert.True(container.Top < 0);
+                list.Clear(mcListPanel.SlideEffect.None);
+                Assert.True(Ui.PumpUntil(() => !list.IsEffectRunning));
+                for (int i = 0; i < 20; i++)
+                    list.AddItem(new mcMenuItemControl("new " + i));
+                Assert.True(Ui.PumpUntil(() => list.ItemsHeight == 600));
+                Assert.Equal(0, container.Top);
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void LongPressRaisesLongClickInsteadOfClick()
+        {
+            Ui.Run(delegate
+            {
+                mcListPanelControl item = new mcListPanelControl();
+                int clicks = 0, longClicks = 0;
+                item.Click += delegate { clicks++; };
+                item.LongClick += delegate { longClicks++; };
+                // a short tap is a click only
+                App.Press(item);
+                Ui.Pump(1300);
+                Assert.Equal(1, clicks);
+                Assert.Equal(0, longClicks);
+                // a press held past a second is a long click only
+                MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0);
+                Ui.Call(item, "OnMouseDown", e);
+                Assert.True(Ui.PumpUntil(() => longClicks == 1, 3000));
+                Ui.Call(item, "OnMouseUp", e);
+                Ui.Call(item, "OnClick", EventArgs.Empty);
+                Assert.Equal(1, clicks);
+                item.Dispose();
+            });
+        }
+
         [Theory]
         [InlineData(mcListPanel.SlideEffect.SlideOutLeft)]
         [InlineData(mcListPanel.SlideEffect.SlideOutRight)]
@@ -179,6 +243,36 @@ namespace Tests
                 Assert.Equal(new[] { ">> ", "tiny ", "GReader" }, tokens.Where(t => !string.IsNullOrEmpty(t.Text)).Select(t => t.Text).ToArray());
                 form.Close();
             });
+        }
+
+        [Fact]
+        public void HtmlListItemsStartIndentedLines()
+        {
+            Ui.Run(delegate
+            {
+                Form form = new Form();
+                form.Show();
+                HTMLPanel html = new HTMLPanel();
+                html.Size = new Size(200, 200);
+                form.Controls.Add(html);
+                html.Text = "<ul><li>one</li><li>two</li></ul>";
+                List<Token> tokens = Ui.Field<List<Token>>(html, "m_tokens");
+                Token one = tokens.First(t => t.Text == "one"), two = tokens.First(t => t.Text == "two");
+                Assert.Equal(one.ClientRectangle.Left, two.ClientRectangle.Left);
+                Assert.True(two.ClientRectangle.Top > one.ClientRectangle.Top);
+                // the second bullet is on the line of its item
+                Assert.True(tokens.Last(t => t.Tag == "<li>").ClientRectangle.Top > one.ClientRectangle.Bottom);
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void ZoomPercentageIsOfTheRectangleDiagonal()
+        {
+            SubclassWindowProc zoom = new SubclassWindowProc();
+            // fingers 50 pixels apart when zooming starts and 100 apart now: 50 of a 500 pixel diagonal
+            Ui.Call(zoom, "OnWM_START_ZOOMING", new Point(0, 0), new Point(30, 40));
+            Assert.Equal(10, zoom.GetZoomDeltaPercentual(new Point(0, 0), new Point(60, 80), new Rectangle(0, 0, 300, 400)), 6);
         }
 
         [Fact]

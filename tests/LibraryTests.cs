@@ -103,24 +103,43 @@ namespace Tests
             Ui.Run(delegate
             {
                 mcMenu menu = new mcMenu();
-                mcMenuItem colours = new mcMenuItem(), red = new mcMenuItem(), blue = new mcMenuItem(), quit = new mcMenuItem();
+                mcMenuItem colours = new mcMenuItem(), red = new mcMenuItem(), blue = new mcMenuItem(), more = new mcMenuItem(), quit = new mcMenuItem();
                 colours.Text = "Colours";
                 red.Text = "Red";
                 blue.Text = "Blue";
+                more.Text = "More";
                 quit.Text = "Quit";
                 colours.SubItems.Add(red);
                 colours.SubItems.Add(blue);
+                colours.SubItems.Add(more);
+                for (int i = 0; i < 12; i++)
+                {
+                    mcMenuItem shade = new mcMenuItem();
+                    shade.Text = "Shade " + i;
+                    more.SubItems.Add(shade);
+                }
                 menu.Items.Add(colours);
                 menu.Items.Add(quit);
                 mcListPanel list = Ui.Field<mcListPanel>(menu, "menuList");
+                Func<string[]> shown = () => list.Items.Cast<mcMenuItemControl>().Select(c => c.Item.Text).ToArray();
                 Assert.Equal(DialogResult.OK, ShowDialog(menu, menu.ShowDialog, () => menu.Visible, delegate
                 {
                     // the activation a window manager gives; Xvfb alone has none
                     Ui.Call(menu, "OnActivated", EventArgs.Empty);
                     Assert.Equal(2, list.Items.Count);
                     App.Press(list.Items[0]);
-                    Assert.Equal(new[] { "Red", "Blue" }, list.Items.Cast<mcMenuItemControl>().Select(c => c.Item.Text).ToArray());
-                    Assert.Equal(60, list.ItemsHeight);
+                    Assert.Equal(new[] { "Red", "Blue", "More" }, shown());
+                    Assert.Equal(90, list.ItemsHeight);
+                    // a level too long for the form fills it below the toolbar again
+                    App.Press(list.Items[2]);
+                    Assert.Equal(12, list.Items.Count);
+                    Assert.Equal(menu.ClientSize.Height - 20, list.Bottom);
+                    // Back climbs one level each time
+                    TapOn(Ui.Field<mcButton>(menu, "backButton"));
+                    Assert.Equal(new[] { "Red", "Blue", "More" }, shown());
+                    TapOn(Ui.Field<mcButton>(menu, "backButton"));
+                    Assert.Equal(new[] { "Colours", "Quit" }, shown());
+                    App.Press(list.Items[0]);
                     App.Press(list.Items[0]);
                 }));
                 Assert.Same(red, menu.SelectedItem);
@@ -203,6 +222,11 @@ namespace Tests
                 Assert.Contains(Enumerable.Range(40, 150).SelectMany(x => Enumerable.Range(0, 30).Select(y => painted.GetPixel(x, y).R)), r => r < 128);
                 TapOn(button);
                 Assert.Equal(1, clicks);
+                // a press let go beside the button raises no click, and the button looks unpushed again
+                Ui.Call(panel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, button.Left + 5, button.Top + 5, 0));
+                Ui.Call(panel, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                Assert.Equal(1, clicks);
+                Assert.False(Ui.Field<bool>(button, "pushed") || Ui.Field<bool>(button, "implicit_press"));
                 // the panel slides open to the bottom of its visible mcControls
                 panel.SlideOpen();
                 Assert.True(Ui.PumpUntil(() => panel.Height == 106));
@@ -237,6 +261,10 @@ namespace Tests
                 Assert.Equal(1, Ui.Field<int>(animation, "curImg"));
                 Painted(animation);
                 Assert.Equal(0, Ui.Field<int>(animation, "curImg"));
+                // disposing a running animation stops it
+                animation.Start();
+                animation.Dispose();
+                Assert.False(Ui.Field<System.Windows.Forms.Timer>(animation, "intervalTimer").Enabled);
 
                 Form form = new Form();
                 mcPendingAnimation pending = new mcPendingAnimation();
@@ -288,6 +316,8 @@ namespace Tests
             wrapper.SetValue("/settings/user/mail", "ann@example.org");
             wrapper.Save();
             XMLWrapper read = new XMLWrapper("test.xml");
+            // a wrapper of another file holds its own document
+            new XMLWrapper("other.xml").SetValue("/settings/user/name", "bob");
             Assert.Equal("ann", read.GetValue("/settings/user/name", "x"));
             Assert.Equal("ann@example.org", read.GetValue("/settings/user/mail", "x"));
             Assert.Equal("x", read.GetValue("/settings/user/phone", "x"));
@@ -323,16 +353,24 @@ namespace Tests
             server.Start();
             Thread serving = new Thread(delegate ()
             {
-                for (int i = 0; i < 2; i++)
+                try
                 {
-                    HttpListenerContext context = server.GetContext();
-                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    byte[] answer = Encoding.UTF8.GetBytes(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + body);
-                    context.Response.ContentLength64 = answer.Length;
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
+                    while (true)
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        byte[] answer = Encoding.UTF8.GetBytes(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + body);
+                        context.Response.ContentLength64 = answer.Length;
+                        context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    // the server stopped
                 }
             });
+            serving.IsBackground = true;
             serving.Start();
             try
             {
@@ -346,11 +384,30 @@ namespace Tests
                     Assert.True(done.WaitOne(10000));
                     Assert.Equal(method == AsyncHttpResponse.Method.Get ? "GET /feed " : "POST /feed a=1", got);
                 }
+
+                // each answer gives its connection back, so more calls than connections all get one
+                string[] answers = new string[3];
+                Thread calling = new Thread(delegate ()
+                {
+                    try
+                    {
+                        for (int i = 0; i < answers.Length; i++)
+                            answers[i] = new AsyncHttpResponse().GetResponse(url, "", AsyncHttpResponse.Method.Get).Response;
+                    }
+                    catch (WebException)
+                    {
+                        // a call that waited in vain for a connection
+                    }
+                });
+                calling.IsBackground = true;
+                calling.Start();
+                Assert.True(calling.Join(10000));
+                Assert.Equal(new[] { "GET /feed ", "GET /feed ", "GET /feed " }, answers);
             }
             finally
             {
-                serving.Join(5000);
                 server.Stop();
+                serving.Join(5000);
             }
         }
 

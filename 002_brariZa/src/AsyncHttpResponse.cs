@@ -139,6 +139,8 @@ namespace brariZa
 					
 					bytes = memoryStream.ToArray();
 				}
+				// The response and its stream give their connection back.
+				webResponse.Close();
 				
 				result.Bytes = bytes;
 				result.Url = url;
@@ -162,10 +164,10 @@ namespace brariZa
 				ServicePointManager.Expect100Continue = false;
 
 				Uri uri;
-				// A URL that is not absolute returns without raising Response, so callers waiting
-				// on the event get nothing.
+				// A URL that is not absolute fails like any other request: Response is raised with
+				// the error.
 				if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
-					return;
+					throw new UriFormatException(url);
 				request = (HttpWebRequest)WebRequest.Create(uri);
 				
 				// Ticks / 10000 gives milliseconds, so delay is in ms. For example, delay 500
@@ -213,6 +215,7 @@ namespace brariZa
 			{
 				o.Error = -1;
 				o.ErrorString = e.Message;
+				resource_busy = false;
 
 				if (request != null) request.Abort();
 
@@ -242,6 +245,7 @@ namespace brariZa
 			{
 				o.Error = -1;
 				o.ErrorString = ex.Message;
+				resource_busy = false;
 
 				if (request != null) request.Abort();
 				if (EventAsyncResponse != null)
@@ -251,7 +255,7 @@ namespace brariZa
 
 		/// <summary>
 		/// This runs on a thread-pool callback thread, so Response is raised off the UI thread.
-		/// Error is only written on failure, so on success it keeps its previous value.
+		/// Error is 0 on success and -1 on failure.
 		/// </summary>
 		private void AsyncResponse(IAsyncResult a) 
 		{
@@ -279,6 +283,7 @@ namespace brariZa
 				}
 				
 				o.Bytes = bytes;
+				o.Error = 0;
 				// The body has already been copied into memory at this point, so aborting the
 				// request only releases the connection.
 				request.Abort();

@@ -23,10 +23,9 @@ namespace brariZa
 		private string url = string.Empty;
 		private byte[] bytes = null;
 		/// <summary>
-		/// The default of -1 is the same value the failure paths write, so Error alone does not
-		/// tell success from failure.
+		/// 0 until a request fails, when it is -1; a success sets it back to 0.
 		/// </summary>
-		private int error = -1;
+		private int error = 0;
 		private string error_string = string.Empty;
 		private object context;
 		

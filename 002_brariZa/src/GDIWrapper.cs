@@ -62,6 +62,8 @@ namespace brariZa
         #region Windows CE api
         [DllImport("coredll.dll", EntryPoint = "GetDC", SetLastError = true)]
         static extern IntPtr GetDCCE(IntPtr hwnd);
+        [DllImport("coredll.dll", EntryPoint = "ReleaseDC")]
+        static extern int ReleaseDCCE(IntPtr hwnd, IntPtr hdc);
         [DllImport("coredll", EntryPoint = "RoundRect")]
         static extern bool RoundRectCE(IntPtr hdc, int nLeftRect, int nTopRect, int nRightRect, int nBottomRect, int nWidth, int nHeight);
 
@@ -115,6 +117,8 @@ namespace brariZa
         #region windows api
         [DllImport("user32.dll", EntryPoint = "GetDC")]
         static extern IntPtr GetDCWin(IntPtr hwnd);
+        [DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+        static extern int ReleaseDCWin(IntPtr hwnd, IntPtr hdc);
 
         [DllImport("gdi32", EntryPoint = "RoundRect")]
         static extern bool RoundRectWin(IntPtr hdc, int nLeftRect, int nTopRect, int nRightRect, int nBottomRect, int nWidth, int nHeight);
@@ -177,7 +181,7 @@ namespace brariZa
 
         /// <summary>
         /// round is used for both the width and the height of the corner ellipse. The brush and pen
-        /// are created for this call only and deleted before it returns.
+        /// are created for this call only, selected out again and deleted before it returns.
         /// </summary>
         public static bool RoundRect(Graphics gr, Rectangle rect, int round, Color fillColor, Color borderColor)
         {
@@ -185,8 +189,8 @@ namespace brariZa
             IntPtr hdc = gr.GetHdc();
             IntPtr brush = CreateSolidBrush( ColorToWin32(fillColor));
             IntPtr hpen = CreatePen(0, 1, ColorToWin32(borderColor));
-            SelectObject(hdc, brush);
-            SelectObject(hdc, hpen);
+            IntPtr oldBrush = SelectObject(hdc, brush);
+            IntPtr oldPen = SelectObject(hdc, hpen);
             // Each wrapper picks the Windows CE library (coredll) or the desktop libraries every
             // time it is called, based on the running platform.
             if (Environment.OSVersion.Platform == PlatformID.WinCE)
@@ -194,6 +198,9 @@ namespace brariZa
             else // Win32
                 res = RoundRectWin(hdc, rect.Left, rect.Top, rect.Right, rect.Bottom, round, round); 
             
+            // An object still selected into a DC can't be deleted.
+            SelectObject(hdc, oldBrush);
+            SelectObject(hdc, oldPen);
             DeleteObject(brush);
             DeleteObject(hpen);
             gr.ReleaseHdc(hdc);
@@ -265,8 +272,8 @@ namespace brariZa
             IntPtr brush = CreateSolidBrush(ColorToWin32(fillColor));
             // Pen style 0 with width 1 draws a solid one-pixel border in borderColor.
             IntPtr hpen = CreatePen(0, 1, ColorToWin32(borderColor));
-            SelectObject(hdc, brush);
-            SelectObject(hdc, hpen);
+            IntPtr oldBrush = SelectObject(hdc, brush);
+            IntPtr oldPen = SelectObject(hdc, hpen);
             if (Environment.OSVersion.Platform == PlatformID.WinCE)
             {
                 res = EllipseCE(hdc, x - w / 2, y - h / 2, x + w / 2, y + h / 2); 
@@ -275,6 +282,8 @@ namespace brariZa
             {
                 res = EllipseWin(hdc, x - w / 2, y - h / 2, x + w / 2, y + h / 2);
             }
+            SelectObject(hdc, oldBrush);
+            SelectObject(hdc, oldPen);
             DeleteObject(brush);
             DeleteObject(hpen);
             gr.ReleaseHdc(hdc);
@@ -380,6 +389,16 @@ namespace brariZa
 			else
 				return GetDCWin(hwnd);
 		}
+		/// <summary>
+		/// The ReleaseDC function gives back a device context that GetDC retrieved for the same window.
+		/// </summary>
+		public static int ReleaseDC(IntPtr hwnd, IntPtr hdc)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.WinCE)
+				return ReleaseDCCE(hwnd, hdc);
+			else
+				return ReleaseDCWin(hwnd, hdc);
+		}
 
         /// <summary>
         /// Applies a 3x3 weighted average (weights 1-2-1 / 2-4-2 / 1-2-1, total 16) to the byte at
@@ -404,30 +423,36 @@ namespace brariZa
         /// <summary>
         /// The bitmap is created before the try block, so a zero or negative width or height throws
         /// from the Bitmap constructor to the caller. Any failure after that is only written to the
-        /// console, and the bitmap is returned without the copied pixels.
+        /// console, and the bitmap is returned without the copied pixels. The Graphics objects and
+        /// the screen DC are given back either way.
         /// </summary>
         public static Bitmap Snapshot(IntPtr hdc, Rectangle rectangle)
         {
             // Captured pixels are stored at 16 bits per pixel with 5 bits per channel, so colours
             // lose precision compared with the screen.
             Bitmap image = new Bitmap(rectangle.Width, rectangle.Height, System.Drawing.Imaging.PixelFormat.Format16bppRgb555);
+            IntPtr screenDC = IntPtr.Zero;
             try
             {
-                IntPtr screenDC = GDIWrapper.GetDC(hdc);
-                Graphics screenGraphics = Graphics.FromHdc(screenDC);
-                Graphics imageGraphics = Graphics.FromImage(image);
-                // The rectangle's Left and Top pick the source area. The copy always lands at 0,0
-                // of the new bitmap.
-                GDIWrapper.BitBlt(imageGraphics.GetHdc(),
-                    0, 0, rectangle.Width, rectangle.Height, screenGraphics.GetHdc(), rectangle.Left, rectangle.Top,
-                    GDIWrapper.TernaryRasterOperations.SRCCOPY);
-                screenGraphics.ReleaseHdc(screenDC);
-                imageGraphics.Dispose();
-                screenGraphics.Dispose();
+                screenDC = GDIWrapper.GetDC(hdc);
+                using (Graphics screenGraphics = Graphics.FromHdc(screenDC))
+                using (Graphics imageGraphics = Graphics.FromImage(image))
+                {
+                    // The rectangle's Left and Top pick the source area. The copy always lands at
+                    // 0,0 of the new bitmap.
+                    GDIWrapper.BitBlt(imageGraphics.GetHdc(),
+                        0, 0, rectangle.Width, rectangle.Height, screenGraphics.GetHdc(), rectangle.Left, rectangle.Top,
+                        GDIWrapper.TernaryRasterOperations.SRCCOPY);
+                    screenGraphics.ReleaseHdc(screenDC);
+                }
             }
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex.Message);
+            }
+            finally
+            {
+                GDIWrapper.ReleaseDC(hdc, screenDC);
             }
             return image;
         }

@@ -60,11 +60,10 @@ namespace brariZa
                 if (File.Exists(LocalFilename) == true)
                 {
                     XmlSerializer xmls = new XmlSerializer(typeof(SettingsList));
-                    TextReader tr = new StreamReader(LocalFilename);
                     // Replaces the whole in-memory list, so unsaved changes are lost if Load is
-                    // called again.
-                    s = (SettingsList)xmls.Deserialize(tr);
-                    tr.Close();
+                    // called again. The file is closed also when it can't be read.
+                    using (TextReader tr = new StreamReader(LocalFilename))
+                        s = (SettingsList)xmls.Deserialize(tr);
                 }
                 Loaded = true;
             }
@@ -77,9 +76,8 @@ namespace brariZa
                 // Overwrites the file with the current list on every call, whether or not the
                 // Changed flag is set.
                 XmlSerializer xmls = new XmlSerializer(typeof(SettingsList));
-                TextWriter tw = new StreamWriter(LocalFilename);
-                xmls.Serialize(tw, s);
-                tw.Close();
+                using (TextWriter tw = new StreamWriter(LocalFilename))
+                    xmls.Serialize(tw, s);
             }
 
             /// <summary>

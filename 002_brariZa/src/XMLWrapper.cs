@@ -39,10 +39,9 @@ namespace brariZa
             }
 
             /// <summary>
-            /// The document is static, so every XMLWrapper instance shares it, and loading one file
-            /// replaces it for all instances.
+            /// Each XMLWrapper instance has its own document, for its own file.
             /// </summary>
-            static XmlDocument doc = new XmlDocument();
+            XmlDocument doc = new XmlDocument();
 
             /// <summary>
             /// XML Filename
@@ -68,7 +67,7 @@ namespace brariZa
             {
                 try
                 {
-                    // A missing file keeps the previous shared document.
+                    // A missing file keeps the previous document.
                     if (File.Exists(FullFileName) == true)
                     {
                         // Clearing the resolver stops external DTDs and entities from being

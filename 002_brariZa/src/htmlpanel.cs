@@ -395,13 +395,6 @@ namespace brariZa
 							link = false;
 							b = new SolidBrush(this.ForeColor);
 						}
-						if (m_tokens[i].Tag.StartsWith("<li"))
-						{
-							// Each list item indents the following text by 30 pixels; the bullet
-							// is a 7 by 7 dot 20 pixels in, centred on the current line height.
-							nextLeft += 30;
-							m_tokens[i].ClientRectangle = new Rectangle(left + 20, m_bitmap_length + maxY / 2 - 4, 7, 7);
-						}
 						// These tags start a new line and drop any list or image indent; "<li"
 						// breaks only when the current line already holds text, so the first
 						// bullet stays on its own line.
@@ -410,6 +403,14 @@ namespace brariZa
 							nextLeft = 0;
 							left = nextLeft;
 							m_bitmap_length += maxY;
+						}
+						if (m_tokens[i].Tag.StartsWith("<li"))
+						{
+							// Each list item, on its new line, indents the following text by 30
+							// pixels; the bullet is a 7 by 7 dot 20 pixels in, centred on the
+							// current line height.
+							nextLeft += 30;
+							m_tokens[i].ClientRectangle = new Rectangle(left + 20, m_bitmap_length + maxY / 2 - 4, 7, 7);
 						}
 						if (m_tokens[i].Tag.StartsWith("<h1"))
 						{
@@ -670,6 +671,7 @@ namespace brariZa
 					gfx.DrawRectangle(Pens.Gray, new Rectangle(this.ClientRectangle.Width - 6, (int)y, 5, (int)height));
 				}
 			}
+			gfx.Dispose();
 			e.Graphics.DrawImage(m_bitmap_buffer, 0, 0);
 		}
 

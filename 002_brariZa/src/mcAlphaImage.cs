@@ -46,11 +46,12 @@ namespace brariZa
                 }
 
                 this.image = value;
-                // The overlay is a cached copy sized for the old image; it is disposed but the
-                // field keeps the disposed object, so Draw reuses it instead of making a new one.
+                // The overlay is a cached copy sized for the old image; it is disposed and dropped,
+                // so Draw makes a new one.
                 if (this.overlay != null)
                 {
                     this.overlay.Dispose();
+                    this.overlay = null;
                 }
             }
         }
@@ -252,7 +253,12 @@ namespace brariZa
         /// </summary>
         public void Dispose()
         {
-            // The COM image is only dropped, never released here; only GDI+ objects are disposed.
+            // The COM image (set on the device only) is released, the GDI+ objects disposed.
+            if (this.image != null)
+            {
+                Marshal.ReleaseComObject(this.image);
+            }
+
             if (this.bitmap != null)
             {
                 this.bitmap.Dispose();

@@ -17,6 +17,8 @@ namespace brariZa
         {
             intervalTimer.Enabled = false;
             intervalTimer.Tick += new EventHandler(interval_tick);
+            // However the control is disposed, the animation stops with it.
+            this.Disposed += delegate { intervalTimer.Dispose(); };
         }
 
         public List<Bitmap> Images
@@ -87,12 +89,16 @@ namespace brariZa
 
         void IDisposable.Dispose()
         {
-            // Disposes every bitmap in the list, including ones the caller still holds.
-            for (int i = 0; i < images.Count; i++)
+            // Disposes every bitmap in the list, including ones the caller still holds; a list set
+            // to null has none.
+            if (images != null)
             {
-                images[i].Dispose();
+                for (int i = 0; i < images.Count; i++)
+                {
+                    images[i].Dispose();
+                }
+                images.Clear();
             }
-            images.Clear();
             base.Dispose(true);
         }
     }

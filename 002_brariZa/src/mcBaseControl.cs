@@ -140,6 +140,28 @@ namespace brariZa
                 this.components.Dispose();
             }
 
+            if (disposing)
+            {
+                // A slide cut short by the dispose still resumes the web queue it suspended.
+                if (this.timer.Enabled)
+                {
+                    brariZa.Network.mcQueuedWebRequest.Resume();
+                }
+
+                this.timer.Dispose();
+                if (this.offScreen != null)
+                {
+                    this.offScreen.Dispose();
+                }
+
+                this.ClearOffscreen();
+
+                if (this.sourceImage != null)
+                {
+                    this.sourceImage.Dispose();
+                }
+            }
+
             base.Dispose(disposing);
         }
 
@@ -556,16 +578,15 @@ namespace brariZa
         /// </param>
         public virtual void SlideOut(SwipeDirection slideDirection)
         {
-            // IsSliding is set before the check below, so it stays true when no snapshot could be
-            // made.
-            this.sliding = true;
-            this.swipeDirection = slideDirection;
-
-            // Without a drawn offscreen image there is nothing to slide; the timer is not started.
+            // Without a drawn offscreen image there is nothing to slide; the timer is not started
+            // and the control is not sliding.
             if (!this.EnsureSlideImageValid())
             {
                 return;
             }
+
+            this.sliding = true;
+            this.swipeDirection = slideDirection;
 
             this.slide = 0;
 
@@ -583,11 +604,17 @@ namespace brariZa
             }
 
             // The snapshot is the current client size; the area outside the offscreen image is
-            // filled with BackColor.
+            // filled with BackColor. A snapshot of a slide still running is replaced.
+            if (this.sourceImage != null)
+            {
+                this.sourceImage.Dispose();
+            }
+
             this.sourceImage = new Bitmap(this.ClientRectangle.Width, this.ClientRectangle.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             Graphics g = System.Drawing.Graphics.FromImage(this.sourceImage);
             g.Clear(this.BackColor);
             g.DrawImage(this.clientImage, 0, 0);
+            g.Dispose();
             return true;
         }
     }

@@ -34,6 +34,10 @@ namespace brariZa
         private bool implicit_press = false;
         private bool toggleButton = false;
         private bool normalImageShow = true;
+        /// <summary>
+        /// The parent whose mouse events the button listens to.
+        /// </summary>
+        private Control wiredParent;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="mcButton"/> class.
@@ -299,11 +303,17 @@ namespace brariZa
 
         private void mcButton_ParentChanged(object sender, EventArgs e)
         {
-            // Wire parent events
+            // Wire parent events; the handlers of an earlier parent are removed first.
+            if (this.wiredParent != null)
+            {
+                this.wiredParent.MouseDown -= new System.Windows.Forms.MouseEventHandler(OnParentMouseDown);
+                this.wiredParent.MouseUp -= new System.Windows.Forms.MouseEventHandler(OnParentMouseUp);
+            }
+            this.wiredParent = this.Parent;
             if (this.Parent != null)
             {
                 // Presses are taken from the parent, whose mouse coordinates HitTest compares
-                // against this button. Handlers added for an earlier parent are never removed.
+                // against this button.
                 this.Parent.MouseDown += new System.Windows.Forms.MouseEventHandler(OnParentMouseDown);
                 this.Parent.MouseUp += new System.Windows.Forms.MouseEventHandler(OnParentMouseUp);
             }
@@ -342,9 +352,20 @@ namespace brariZa
         {
             // The release only counts if the button is still pushed and the pointer is still over
             // it; a toggle button turned off by this press is still pushed false, so its release
-            // raises no Click.
+            // raises no Click. Such a press still ends: the pushed look goes.
             if (!this.Visible || !this.Enabled || !this.pushed || !HitTest(e.X, e.Y))
             {
+                if (this.implicit_press)
+                {
+                    if (!this.toggleButton)
+                    {
+                        this.pushed = false;
+                    }
+
+                    this.implicit_press = false;
+                    this.Refresh();
+                }
+
                 return;
             }
 
@@ -468,6 +489,7 @@ namespace brariZa
                 }
 
                 gx.DrawString(this.Text, this.Font, b, xpos, ypos);
+                b.Dispose();
             }
 
             this.image = null;

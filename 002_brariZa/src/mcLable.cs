@@ -57,6 +57,7 @@ namespace brariZa {
 			if(border) {
 				Pen p = new Pen(this.ForeColor);
 				gx.DrawRectangle(p, rect);
+				p.Dispose();
 			}
 			// The text is inset from the border; a 100x20 bounds leaves a 92x16 text area.
 			rect.Inflate(-4, -2);
@@ -66,6 +67,8 @@ namespace brariZa {
 			sf.Alignment = horizontalAllignment;
 			sf.LineAlignment = verticalAllignment;
 			gx.DrawString(this.Text, this.Font, b, rect, sf);
+			b.Dispose();
+			sf.Dispose();
 		}
 	}
 }

@@ -85,6 +85,13 @@ namespace brariZa {
 			if( disposing ) {
 				if(components != null)
 					components.Dispose();
+				// A slide-out cut short by the dispose still resumes the web queue it suspended.
+				if (effectTimer.Enabled)
+					mcQueuedWebRequest.Resume();
+				motionTimer.Dispose();
+				reorganizeTimer.Dispose();
+				effectTimer.Dispose();
+				scrollMotionTimer.Dispose();
 			}
 			base.Dispose( disposing );
 		}	
@@ -277,6 +284,8 @@ namespace brariZa {
 				control.Parent = this;
 				control.BringToFront();
 			}
+			// The empty container goes back to the top, where the new items start.
+			UpdatePosition();
 			// Queued web requests stay suspended until the slide-out finishes and the items are
 			// disposed.
 			effectTimer.Enabled = true;
@@ -418,7 +427,7 @@ namespace brariZa {
 	
 						for (int i=0; i<Controls.Count; i++) {
 							// Starts a new row when the next item would run past the right edge.
-							// The row starts below the bottom of the last placed item.
+							// The row starts below the bottom of the tallest item placed so far.
 							if (layoutPnt.X + Controls[i].Width + ItemMargin.Width > container.ClientRectangle.Width) {
 								layoutPnt.X = 0;
 								layoutPnt.Y = container.Height + ItemMargin.Height;
@@ -428,7 +437,7 @@ namespace brariZa {
 							// Items in a row are two margins apart, because each one is also
 							// offset by one margin.
 							layoutPnt.X += Controls[i].Width + ItemMargin.Width * 2;
-							container.Height = Controls[i].Bottom + ItemMargin.Height;
+							container.Height = Math.Max(container.Height, Controls[i].Bottom + ItemMargin.Height);
 							Controls[i].Visible = true;
 						}
 						break;
@@ -526,10 +535,11 @@ namespace brariZa {
 		/// Limits the scroll to bounds of the contorl
 		/// </summary>
 		private void CheckBounds() {
-			// When the content fits, scrolling is reset and all motion stops.
+			// When the content fits, scrolling is reset, the content moved back and all motion stops.
 			if (container.Height <= this.ClientRectangle.Height) {
 				motionTimer.Enabled = false;
 				itemPosition = new Point(0,0);
+				UpdatePosition();
 				return;
 			}
 			

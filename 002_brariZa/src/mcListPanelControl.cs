@@ -14,6 +14,7 @@ namespace brariZa {
 		private Control parentControl;
 		private Timer tTimer = new Timer();
 		private long lastEvent = 0;
+		private bool longClicked = false;
 		private System.ComponentModel.IContainer components;
 		
 		public mcListPanelControl() : base() {
@@ -83,8 +84,9 @@ namespace brariZa {
 			using (Bitmap buffer = new Bitmap(this.Width, this.Height, PixelFormat.Format24bppRgb)) {
 				using (Graphics g = Graphics.FromImage(buffer)) {
 					g.Clear(this.BackColor);
-					g.DrawRectangle(new Pen(Color.Black), new Rectangle(0,0,this.ClientRectangle.Width - 1, this.ClientRectangle.Height - 1));
-					g.DrawString(Text, this.Font, new SolidBrush(this.ForeColor), ClientRectangle);
+					g.DrawRectangle(Pens.Black, new Rectangle(0,0,this.ClientRectangle.Width - 1, this.ClientRectangle.Height - 1));
+					using (SolidBrush brush = new SolidBrush(this.ForeColor))
+						g.DrawString(Text, this.Font, brush, ClientRectangle);
 					e.Graphics.DrawImage(buffer,0,0);
 				}
 			}
@@ -95,6 +97,14 @@ namespace brariZa {
 			base.OnMouseDown(e);
 			tTimer.Enabled = true;
 			lastEvent = DateTime.Now.Ticks;
+			longClicked = false;
+		}
+
+		protected override void OnMouseUp(MouseEventArgs e)
+		{
+			// A release within the second is a short tap: no LongClick follows it.
+			tTimer.Enabled = false;
+			base.OnMouseUp(e);
 		}
 
 		void tTimer_Tick(object sender, EventArgs e)
@@ -109,6 +119,7 @@ namespace brariZa {
 					}
 					
 					if(LongClick != null) {
+						longClicked = true;
 						LongClick(this,EventArgs.Empty);
 					}
 				}
@@ -125,8 +136,8 @@ namespace brariZa {
 					return;
 				}
 				
-				// A press held longer than 3 seconds produces no click.
-				if(DateTime.Now.Ticks - lastEvent > 30000000) {
+				// A press that raised LongClick, or was held longer than 3 seconds, produces no click.
+				if(longClicked || DateTime.Now.Ticks - lastEvent > 30000000) {
 					return;
 				}
 			}
@@ -146,6 +157,7 @@ namespace brariZa {
 			if( disposing ) {
 				if(components != null)
 					components.Dispose();
+				tTimer.Dispose();
 			}
 			base.Dispose( disposing );
 		}

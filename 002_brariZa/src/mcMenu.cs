@@ -34,6 +34,10 @@ namespace brariZa {
 		private mcListPanel menuList;
 		private mcMenuItem prevItem = null;
 		private bool alreadyOpened;
+		/// <summary>
+		/// The dimmed background as it was before the first backdrop was drawn on it.
+		/// </summary>
+		private Bitmap plainBackground;
 
 		public mcMenu() : base () {
 			InitializeComponent();
@@ -55,6 +59,8 @@ namespace brariZa {
 			{
 				if(components != null)
 					components.Dispose();
+				if (plainBackground != null)
+					plainBackground.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -174,7 +180,11 @@ namespace brariZa {
 		}
 		
 		void FillItemsArray( brariZa.Misc.mcMenuItems items) {
+			// The item controls of the level left are disposed, not only taken out of the list.
+			Control[] oldItems = new Control[menuList.Items.Count];
+			menuList.Items.CopyTo(oldItems, 0);
 			menuList.Items.Clear();
+			foreach (Control oldItem in oldItems) { oldItem.Dispose(); }
 
 			menuList.SuspendLayout();
 			
@@ -196,10 +206,15 @@ namespace brariZa {
 			menuList.Left = this.ClientRectangle.X + 10;
 			menuList.Width = this.ClientRectangle.Width - 20;
 			menuList.ResumeLayout();
-			// A short list shrinks to fit its items and is centred vertically.
+			// A short list shrinks to fit its items and is centred vertically; a longer one fills
+			// the form below the toolbar again, as laid out.
 			if (menuList.ItemsHeight < this.Height - 30) {
 				menuList.Height = menuList.ItemsHeight;
 				menuList.Top = this.Height / 2 - menuList.ItemsHeight / 2;
+			}
+			else {
+				menuList.Top = toolbar.Bottom + 8;
+				menuList.Height = this.ClientSize.Height - menuList.Top - 20;
 			}
 			
 			DrawMenu();
@@ -207,6 +222,12 @@ namespace brariZa {
 		
 		void DrawMenu() {
 			using(Graphics g = Graphics.FromImage(Background)) {
+				// Each level's backdrop is drawn on the plain dimmed background, so an earlier
+				// level's larger backdrop goes.
+				if (plainBackground == null)
+					plainBackground = (Bitmap)Background.Clone();
+				else
+					g.DrawImage(plainBackground, 0, 0);
 				Rectangle rect = menuList.Bounds;
 				int size = 30;
 				if (menuList.Items != null && menuList.Items.Count > 0) {
@@ -256,6 +277,8 @@ namespace brariZa {
 		void backButton_Click(object sender, EventArgs e) {
 			if (prevItem != null) {
 				FillItemsArray( prevItem.SubItems );
+				// The next Back climbs one level higher.
+				prevItem = prevItem.Parent;
 			}
 			else {
 				FillItemsArray( menu );

@@ -99,7 +99,8 @@ namespace brariZa {
 				// Szerkesztő control elrejtése a következő aktiválásig
 				strValueEditor.Visible = false;
 
-				// Kép újralétrehozásának kikényszerítése
+				// Kép újralétrehozásának kikényszerítése; the old bitmap is disposed
+				if (this._mBmp != null) this._mBmp.Dispose();
 				this._mBmp = null;
 
 				graph.Dispose();
@@ -115,8 +116,9 @@ namespace brariZa {
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
-			// Dropping the cached bitmap makes the next paint redraw with the pressed-state
-			// gradient.
+			// Disposing and dropping the cached bitmap makes the next paint redraw with the
+			// pressed-state gradient.
+			if (_mBmp != null) _mBmp.Dispose();
 			_mBmp = null;
 
 			_mbClicked = true;
@@ -126,6 +128,7 @@ namespace brariZa {
 		}
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
+			if (_mBmp != null) _mBmp.Dispose();
 			_mBmp = null;
 
 			_mbClicked = false;

@@ -46,6 +46,14 @@ namespace brariZa
 			{
 				components.Dispose();
 			}
+			if (disposing)
+			{
+				// A slide cut short by the dispose still resumes the web queue it suspended.
+				if (timSlide.Enabled)
+					mcQueuedWebRequest.Resume();
+				timSlide.Dispose();
+				timDelayedClose.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 

@@ -57,7 +57,8 @@ namespace brariZa
 
             #region Declarations
             /// <summary>
-            /// Requests in progress, searched by URL when a response arrives.
+            /// Requests in progress, searched by their request when a response arrives. Both lists
+            /// are changed from the UI timer and from response threads, under a lock on this list.
             /// </summary>
             static List<ResponseObject> Requests = new List<ResponseObject>();
             /// <summary>
@@ -98,13 +99,15 @@ namespace brariZa
                 get
                 {
                     int retVal = 0;
-                    // This counts the Working flag, which is set to false in this code but never
-                    // set to true.
-                    foreach (ResponseObject robj in Requests)
+                    // Counts the requests started and not yet answered.
+                    lock (Requests)
                     {
-                        if (robj.Working == true)
+                        foreach (ResponseObject robj in Requests)
                         {
-                            retVal++;
+                            if (robj.Working == true)
+                            {
+                                retVal++;
+                            }
                         }
                     }
                     return retVal;
@@ -206,7 +209,10 @@ namespace brariZa
                 r.Method = method;
 
                 // Inserted at index 0, so the queue runs last in, first out.
-                rgoQueuedRequests.Insert(0, r);
+                lock (Requests)
+                {
+                    rgoQueuedRequests.Insert(0, r);
+                }
             }
 
             /// <summary>
@@ -221,19 +227,22 @@ namespace brariZa
                 mcWebRequest_CheckTimeout();
 
                 // Queue ist abzuarbeiten
-                if (cWorking < maxThreads && rgoQueuedRequests.Count > 0 && Suspended == false)
+                lock (Requests)
                 {
-                    int i = 0;
-                    // Up to maxThreads requests are started per tick; with 7 waiting and a limit
-                    // of 5, five start now and two on the next tick.
-                    while (i < (maxThreads < rgoQueuedRequests.Count ? maxThreads : rgoQueuedRequests.Count))
+                    if (cWorking < maxThreads && rgoQueuedRequests.Count > 0 && Suspended == false)
                     {
-                        // Always works on index 0 and then removes it, so the loop moves through
-                        // the front of the list.
-                        mcWebRequestFinal(rgoQueuedRequests[0].Url, rgoQueuedRequests[0].Headers, rgoQueuedRequests[0].PostData, rgoQueuedRequests[0].Callback, rgoQueuedRequests[0].Method);
-                        mcTools.LogError(string.Format(Chars._7619d8596519, rgoQueuedRequests[0].Method, rgoQueuedRequests[0].Url), true, false);
-                        rgoQueuedRequests.RemoveAt(0);
-                        i++;
+                        int i = 0;
+                        // Requests start until maxThreads are working; with none working, 7
+                        // waiting and a limit of 5, five start now and two on a later tick.
+                        while (i < (maxThreads - cWorking < rgoQueuedRequests.Count ? maxThreads - cWorking : rgoQueuedRequests.Count))
+                        {
+                            // Always works on index 0 and then removes it, so the loop moves through
+                            // the front of the list.
+                            mcWebRequestFinal(rgoQueuedRequests[0].Url, rgoQueuedRequests[0].Headers, rgoQueuedRequests[0].PostData, rgoQueuedRequests[0].Callback, rgoQueuedRequests[0].Method);
+                            mcTools.LogError(string.Format(Chars._7619d8596519, rgoQueuedRequests[0].Method, rgoQueuedRequests[0].Url), true, false);
+                            rgoQueuedRequests.RemoveAt(0);
+                            i++;
+                        }
                     }
                 }
 
@@ -255,26 +264,32 @@ namespace brariZa
             {
                 try
                 {
-                    foreach (ResponseObject rObj in Requests)
+                    lock (Requests)
                     {
-                        if (rObj.Finished == false)
+                        foreach (ResponseObject rObj in Requests)
                         {
-                            // Ticks are 100 ns units, so 100000000 ticks is 10 seconds, much
-                            // shorter than the 125 s request timeout.
-                            if (DateTime.Now.Ticks - rObj.StartTicks > 100000000)
+                            if (rObj.Finished == false)
                             {
-                                rObj.Finished = true;
-                                rObj.Working = false;
-                                // The status is set to 408, but no callback is made for a
-                                // timed-out request.
-                                rObj.Error = 408;
-                                rObj.ErrorMessage = Chars._7619d85b46bd2;
-                                mcTools.LogError(string.Format(Chars._7619d83c0481a, rObj.Url), true, false);
+                                // Ticks are 100 ns units, so 1250000000 ticks is 125 seconds, the
+                                // request's own timeout.
+                                if (DateTime.Now.Ticks - rObj.StartTicks > 1250000000)
+                                {
+                                    rObj.Finished = true;
+                                    rObj.Working = false;
+                                    // The caller gets the 408 status through its callback; the
+                                    // request is aborted after it left the list, so its own answer
+                                    // finds no entry.
+                                    rObj.Error = 408;
+                                    rObj.ErrorMessage = Chars._7619d85b46bd2;
+                                    mcTools.LogError(string.Format(Chars._7619d83c0481a, rObj.Url), true, false);
 
-                                rgoRemoveMcWebRequest(rObj);
-                                // Only one timed-out request is handled per tick, which also
-                                // avoids changing the list while it is being looped over.
-                                return;
+                                    rObj.DoCallback();
+                                    rgoRemoveMcWebRequest(rObj);
+                                    rObj.Request.Abort();
+                                    // Only one timed-out request is handled per tick, which also
+                                    // avoids changing the list while it is being looped over.
+                                    return;
+                                }
                             }
                         }
                     }
@@ -320,6 +335,7 @@ namespace brariZa
                     
                     // Preparing WebRequest
                     NtWeb = (HttpWebRequest)(HttpWebRequest.Create(tempUri));
+                    rObj.Request = NtWeb;
                     NtWeb.Method = method;
                     NtWeb.ContentType = Chars._7619d80a4bfa4;
                     // The request uses HTTP/1.0.
@@ -348,8 +364,13 @@ namespace brariZa
                         }
                     }
 
-                    // Added before the asynchronous start so the callbacks can find it by URL.
-                    Requests.Insert(0, rObj);
+                    // Added before the asynchronous start so the callbacks can find it by its
+                    // request; from here on it counts as working.
+                    rObj.Working = true;
+                    lock (Requests)
+                    {
+                        Requests.Insert(0, rObj);
+                    }
                     // The start time is set after the insert; the timeout check reads it from here
                     // on.
                     rObj.StartTicks = DateTime.Now.Ticks;
@@ -362,9 +383,8 @@ namespace brariZa
                             postData = string.Empty;
                         }
                         rObj.PostData = postData;
-                        // ContentLength counts characters, but the body is sent as UTF-8 bytes, so
-                        // the two only match for ASCII text.
-                        NtWeb.ContentLength = postData.Length;
+                        // The body is sent as UTF-8, so its length is counted in those bytes.
+                        NtWeb.ContentLength = Encoding.UTF8.GetByteCount(postData);
                         NtWeb.BeginGetRequestStream(webGetRequestStreamCallback, NtWeb);
                     }
                     else
@@ -406,9 +426,8 @@ namespace brariZa
                 try
                 {
 
-                    // Matching by URL means two requests for the same URL can take each other's
-                    // entry.
-                    rObj = mcFind(request.RequestUri.ToString());
+                    // Matching by the request itself keeps two requests for the same URL apart.
+                    rObj = mcFind(request);
                     if (rObj == null)
                     {
                         // Without a tracking entry, for example after a timeout, the request is
@@ -426,7 +445,7 @@ namespace brariZa
 
                     request.BeginGetResponse((AsyncCallback)webGetResponseCallback, request);
                 }
-                catch (WebException e)
+                catch (Exception e) when (e is WebException || e is IOException)
                 {
                     // rObj =null, weil der aufrufende rObj die Exception geworfen hat ...
                     if (rObj == null)
@@ -469,10 +488,10 @@ namespace brariZa
 
                     rq = (HttpWebRequest)a.AsyncState;
                     // An HTTP error status makes EndGetResponse throw a WebException, so rObj is
-                    // still null and the placeholder path is taken.
+                    // still null there and is looked up in the catch.
                     res = (HttpWebResponse)rq.EndGetResponse(a);
 
-                    rObj = mcFind(rq.RequestUri.ToString());
+                    rObj = mcFind(rq);
                     if (rObj == null)
                     {
                         rq.Abort();
@@ -493,10 +512,15 @@ namespace brariZa
                         rObj.Bytes = ms.ToArray();
                     }
                 }
-                catch (WebException e)
+                catch (Exception e) when (e is WebException || e is IOException)
                 {
-                    // Only WebException is caught; other exceptions reach the finally block and
-                    // then go on up.
+                    // A failed request or a broken body read; other exceptions reach the finally
+                    // block and then go on up. The request's own entry gets the error and its
+                    // callback, a placeholder only when it has none any more.
+                    if (rObj == null && rq != null)
+                    {
+                        rObj = mcFind(rq);
+                    }
                     if (rObj == null)
                     {
                         rObj = new ResponseObject();
@@ -543,11 +567,14 @@ namespace brariZa
                 mcTools.LogError(string.Format(Chars._7619d80fc4c60, rObj.Url), true, false);
                 // Removes by UID; removing inside a forward loop skips the element that follows,
                 // so adjacent duplicates can be left behind.
-                for (int lp = 0; lp < Requests.Count; lp++)
+                lock (Requests)
                 {
-                    if (Requests[lp].UID == rObj.UID)
+                    for (int lp = 0; lp < Requests.Count; lp++)
                     {
-                        Requests.RemoveAt(lp);
+                        if (Requests[lp].UID == rObj.UID)
+                        {
+                            Requests.RemoveAt(lp);
+                        }
                     }
                 }
 
@@ -570,19 +597,21 @@ namespace brariZa
                 }
             }
             /// <summary>
-            /// Sucht anhand der URl der Anfrage nach dem Rückgabeobjekt.
+            /// Sucht anhand der Anfrage nach dem Rückgabeobjekt.
             /// </summary>
-            /// <param name="url">Aufgerufene URL sollte eindeutig sein</param>
-            /// <returns>Sucht nach der URL</returns>
-            private static ResponseObject mcFind(string url)
+            /// <param name="request">Die gestartete Anfrage</param>
+            /// <returns>Das Rückgabeobjekt der Anfrage, null wenn es nicht mehr läuft</returns>
+            private static ResponseObject mcFind(HttpWebRequest request)
             {
-                foreach (ResponseObject rObj in Requests)
+                lock (Requests)
                 {
-                    // Compares both the raw URL and the unescaped URL, because RequestUri may
-                    // change escaping.
-                    if (rObj.Url == url || Uri.UnescapeDataString(rObj.Url) == Uri.UnescapeDataString(url))
+                    foreach (ResponseObject rObj in Requests)
                     {
-                        return rObj;
+                        // The entry holds its own request, so two requests for one URL stay apart.
+                        if (rObj.Request == request)
+                        {
+                            return rObj;
+                        }
                     }
                 }
                 return null;
@@ -714,6 +743,7 @@ namespace brariZa
                 /// The UID is a hash of a new GUID, so collisions are possible but unlikely.
                 /// </summary>
                 private int mUID = Guid.NewGuid().GetHashCode();
+                private HttpWebRequest mRequest;
                 #endregion
 
                 #region Public Member
@@ -870,6 +900,21 @@ namespace brariZa
                     set
                     {
                         mStartTicks = value;
+                    }
+                }
+
+                /// <summary>
+                /// Die gestartete Anfrage
+                /// </summary>
+                public HttpWebRequest Request
+                {
+                    get
+                    {
+                        return mRequest;
+                    }
+                    set
+                    {
+                        mRequest = value;
                     }
                 }
 

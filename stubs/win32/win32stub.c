@@ -17,6 +17,8 @@ static HANDLE new_handle(void) { return next_handle++; }
 
 /* No display device context can be had: GetDC fails with NULL, as Windows does. */
 HANDLE GetDC(HANDLE hwnd) { return 0; }
+/* Gives back a device context; none was given out, so there is nothing to free. */
+int ReleaseDC(HANDLE hwnd, HANDLE hdc) { return hdc != 0; }
 
 /* gdi32 */
 int RoundRect(HANDLE hdc, int l, int t, int r, int b, int w, int h) { return 1; }

@@ -230,7 +230,7 @@ namespace brariZa.BaseConntrols
 				}
 				else
 				{
-					OffScreen.DrawRectangle(new Pen(Color.Black),
+					OffScreen.DrawRectangle(Pens.Black,
 						new Rectangle(0, 0, this.ClientRectangle.Width - 1, this.ClientRectangle.Height - 1));
 				}
 
@@ -240,8 +240,9 @@ namespace brariZa.BaseConntrols
 					// width 64, image 32 and text 28 gives 62 < 64, so it is drawn.
 					if (textSize.Width + imageWidth + 2 < this.ClientRectangle.Width)
 					{
-						OffScreen.DrawString(Text, this.Font, new SolidBrush(this.ForeColor),
-							this.ClientRectangle.Left + imageWidth + 2, this.ClientRectangle.Height / 2 - textSize.Height / 2);
+						using (SolidBrush brush = new SolidBrush(this.ForeColor))
+							OffScreen.DrawString(Text, this.Font, brush,
+								this.ClientRectangle.Left + imageWidth + 2, this.ClientRectangle.Height / 2 - textSize.Height / 2);
 					}
 				}
 			}

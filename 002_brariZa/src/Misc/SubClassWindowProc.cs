@@ -115,7 +115,9 @@ namespace brariZa.Misc
             // skips the registry step and subclassing still goes ahead.
             if (Key != null)
             {
-                Key.CreateSubKey(appname);
+                // Every key opened or created here is closed again.
+                Key.CreateSubKey(appname).Close();
+                Key.Close();
                 // The path is built by plain concatenation, so the parent key name has to end with
                 // a separator.
                 Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Chars.htmlSOFTWARE + appname, true);
@@ -206,9 +208,8 @@ namespace brariZa.Misc
             double Delta;
 
             Delta = GetZoomDelta(finger1, finger2);
-            // The rectangle's position-to-size diagonal, also minus lastWZ, is used as the
-            // reference for the percentage.
-            Percentual = GetZoomDelta(new Point(ClientRectangle.X, ClientRectangle.Y), new Point(ClientRectangle.Width, ClientRectangle.Height));
+            // The rectangle's position-to-size diagonal is the reference for the percentage.
+            Percentual = Pitagoras(new Point(ClientRectangle.X, ClientRectangle.Y), new Point(ClientRectangle.Width, ClientRectangle.Height));
             // A reference of zero gives infinity or NaN instead of an exception.
             return Delta / Percentual * 100;
         }

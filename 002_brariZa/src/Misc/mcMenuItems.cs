@@ -32,6 +32,6 @@ namespace brariZa.Misc
 
         IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
         public bool IsSynchronized { get { return false; } }
-        public object SyncRoot { get { return false; } }
+        public object SyncRoot { get { return ((ICollection)items).SyncRoot; } }
     }
 }

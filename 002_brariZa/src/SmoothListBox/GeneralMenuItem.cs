@@ -11,9 +11,14 @@ namespace brariZa.SmoothListBox
     public class GeneralMenuItem : System.Windows.Forms.UserControl, brariZa.SmoothListBox.IExtendedListItem
     {
         /// <summary>
-        /// Cache bitmap, to avoid recalculation
+        /// Cache bitmap, to avoid recalculation; the one it replaces is disposed
         /// </summary>
-        private Bitmap cache;
+        private Bitmap cacheBitmap;
+        private Bitmap cache
+        {
+            get { return cacheBitmap; }
+            set { if (cacheBitmap != null) cacheBitmap.Dispose(); cacheBitmap = value; }
+        }
 
         /// <summary>
         /// Image displayed on the left hand of the item
@@ -225,7 +230,7 @@ namespace brariZa.SmoothListBox
             }
             // Keeps a 3 pixel margin on every side of the text.
             textRect.Inflate(-3, -3);
-            g.DrawString(base.Text, this.Font, this.foreColorBrush, textRect);
+            g.DrawString(base.Text, this.Font, this.foreColorBrush, textRect, sf);
         }
 
         public virtual void OnDrawBackground(Graphics g)
@@ -336,6 +341,7 @@ namespace brariZa.SmoothListBox
                 {
                     components.Dispose();
                 }
+                this.cache = null;
             }
             base.Dispose(disposing);
         }

@@ -173,6 +173,7 @@ namespace brariZa.SmoothListBox
             {
                 this.foreColor = value;
                 this.foreColorBrush = new SolidBrush(value);
+                this.DisposeCache();
             }
         }
 
@@ -300,7 +301,7 @@ namespace brariZa.SmoothListBox
         {
             // Clears the per-state images because the shown value is not part of the cache key.
             this.Item.Value = ((TextBox)sender).Text;
-            this.cachedElements.Clear();
+            this.DisposeCache();
         }
 
 
@@ -476,6 +477,7 @@ namespace brariZa.SmoothListBox
             // NoWrap and NoClip keep the label on one line, even if it runs past r2.
             stringFormat.FormatFlags = StringFormatFlags.NoWrap | StringFormatFlags.NoClip;
             g.DrawString(strtxt, font, this.foreColorBrush, r2, stringFormat);
+            stringFormat.Dispose();
 
             if (this.item.SubItems.Count > 0)
             {
@@ -490,6 +492,7 @@ namespace brariZa.SmoothListBox
 
             // A gray separator line along the bottom pixel row of each item.
             g.DrawLine(Pens.Gray, 0, this.ClientRectangle.Height - 1, this.ClientRectangle.Width, this.ClientRectangle.Height - 1);
+            g.Dispose();
 
             e.Graphics.DrawImage(this.cache, 0, 0);
 
