@@ -221,16 +221,23 @@ namespace Tests
             });
         }
 
+        /// <summary>An HTMLPanel of the width, 200 pixels high, on the shown form.</summary>
+        static HTMLPanel HtmlOn(Form form, int width)
+        {
+            form.Show();
+            HTMLPanel html = new HTMLPanel();
+            html.Size = new Size(width, 200);
+            form.Controls.Add(html);
+            return html;
+        }
+
         [Fact]
         public void HtmlKeepsTheLastWordItsLineAndTextAngleBrackets()
         {
             Ui.Run(delegate
             {
                 Form form = new Form();
-                form.Show();
-                HTMLPanel html = new HTMLPanel();
-                html.Size = new Size(60, 200);
-                form.Controls.Add(html);
+                HTMLPanel html = HtmlOn(form, 60);
                 List<Token> tokens = Ui.Field<List<Token>>(html, "m_tokens");
                 html.Text = "A wren sang at dawn.";
                 Token last = tokens.Last(t => !string.IsNullOrEmpty(t.Text));
@@ -251,10 +258,7 @@ namespace Tests
             Ui.Run(delegate
             {
                 Form form = new Form();
-                form.Show();
-                HTMLPanel html = new HTMLPanel();
-                html.Size = new Size(200, 200);
-                form.Controls.Add(html);
+                HTMLPanel html = HtmlOn(form, 200);
                 html.Text = "<ul><li>one</li><li>two</li></ul>";
                 List<Token> tokens = Ui.Field<List<Token>>(html, "m_tokens");
                 Token one = tokens.First(t => t.Text == "one"), two = tokens.First(t => t.Text == "two");
