@@ -50,21 +50,19 @@ namespace brariZa
         [DllImport("user32.dll", EntryPoint = "SendMessageW")]
         static extern int SendMessageWin(IntPtr hWnd, int msg, int wParam, int lParam);
 
-        static bool CE { get { return Environment.OSVersion.Platform == PlatformID.WinCE; } }
-
         public static int RegisterWindowMessage(string name)
         {
-            return CE ? RegisterWindowMessageCE(name) : RegisterWindowMessageWin(name);
+            return mcTools.IsMobileDevice ? RegisterWindowMessageCE(name) : RegisterWindowMessageWin(name);
         }
 
         public static IntPtr SetWindowLong(IntPtr hWnd, int index, Win32WndProc proc)
         {
-            return CE ? SetWindowLongCE(hWnd, index, proc) : SetWindowLongWin(hWnd, index, proc);
+            return mcTools.IsMobileDevice ? SetWindowLongCE(hWnd, index, proc) : SetWindowLongWin(hWnd, index, proc);
         }
 
         public static int CallWindowProc(IntPtr prevProc, IntPtr hWnd, int msg, int wParam, int lParam)
         {
-            return CE ? CallWindowProcCE(prevProc, hWnd, msg, wParam, lParam) : CallWindowProcWin(prevProc, hWnd, msg, wParam, lParam);
+            return mcTools.IsMobileDevice ? CallWindowProcCE(prevProc, hWnd, msg, wParam, lParam) : CallWindowProcWin(prevProc, hWnd, msg, wParam, lParam);
         }
 
         /// <summary>
@@ -86,7 +84,7 @@ namespace brariZa
 
         static int SendMessage(IntPtr hWnd, int msg, int wParam, int lParam)
         {
-            return CE ? SendMessageCE(hWnd, msg, wParam, lParam) : SendMessageWin(hWnd, msg, wParam, lParam);
+            return mcTools.IsMobileDevice ? SendMessageCE(hWnd, msg, wParam, lParam) : SendMessageWin(hWnd, msg, wParam, lParam);
         }
     }
 }

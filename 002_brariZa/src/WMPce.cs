@@ -62,12 +62,12 @@ namespace brariZa
                         while (true)
                         {
                             // Copies in 1 KB blocks until Read returns zero.
-                            int num = stream.Read(bytes, 0, 1024);
-                            if (num <= 0)
+                            int bytesRead = stream.Read(bytes, 0, 1024);
+                            if (bytesRead <= 0)
                             {
                                 break;
                             }
-                            file.Write(bytes, 0, num);
+                            file.Write(bytes, 0, bytesRead);
                         }
                         file.Close();
                         stream.Close();

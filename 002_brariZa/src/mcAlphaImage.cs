@@ -321,11 +321,10 @@ namespace brariZa
                             IntPtr dcScreen = gx.GetHdc();
                             try
                             {
-                                const int SRCCOPY = 13369376;
                                 // Copies the screen pixels under the destination into the overlay
                                 // first, so the image is drawn over the real background and the
                                 // blend then mixes with what was already there.
-                                GDIWrapper.BitBlt(dcOffscren, 0, 0, width, height, dcScreen, destination.X, destination.Y, (GDIWrapper.TernaryRasterOperations)SRCCOPY);
+                                GDIWrapper.BitBlt(dcOffscren, 0, 0, width, height, dcScreen, destination.X, destination.Y, GDIWrapper.TernaryRasterOperations.SRCCOPY);
                                 Rectangle dest = new Rectangle(0, 0, width, height);
 
                                 this.image.Draw(dcOffscren, ref dest, IntPtr.Zero);

@@ -21,7 +21,7 @@ namespace GoogleReader.NET
 		[NonSerialized]
 		private Bitmap _teaserImage = null;
 		private string _teaserImageSourceMD5 = null;
-		FeedEntry.Source _entryFource = new FeedEntry.Source();
+		FeedEntry.Source _entrySource = new FeedEntry.Source();
 		private DateTime _published = DateTime.MaxValue;
 		private string _summary = "";
 		private string _content = "";
@@ -79,8 +79,8 @@ namespace GoogleReader.NET
 
 		public FeedEntry.Source EntrySource
 		{
-			get { return _entryFource; }
-			set { _entryFource = value; }
+			get { return _entrySource; }
+			set { _entrySource = value; }
 		}
 
 		public DateTime Published
